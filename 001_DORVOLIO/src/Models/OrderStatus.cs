@@ -1,0 +1,11 @@
+namespace DORVOLIO.Models
+{
+    public enum OrderStatus
+    {
+        None,
+        New,
+        Processing,
+        Shipped,
+        Received
+    }
+}

@@ -1,0 +1,9 @@
+using DORVOLIO.Core;
+using DORVOLIO.vb;
+
+namespace DORVOLIO.Services
+{
+    public class 进货
+    {
+    }
+}

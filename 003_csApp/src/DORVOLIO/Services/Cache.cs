@@ -1,0 +1,5 @@
+namespace DORVOLIO.Services
+{
+    public class Cache
+    { }
+}

@@ -1,0 +1,9 @@
+namespace DORVOLIO.ViewModels
+{
+    public class ViewModelLocator
+    {
+        public ViewModelLocator()
+        {
+        }
+    }
+}

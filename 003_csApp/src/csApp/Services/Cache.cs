@@ -1,0 +1,6 @@
+namespace csApp.Services
+{
+    public class Cache
+    {
+    }
+}

@@ -1,0 +1,69 @@
+using DORVOLIO.Enums;
+using csApp.Droid.system;
+using csApp.Droid.Tools;
+using System;
+using System.IO;
+using Xamarin.Essentials;
+using Android.OS;
+using Plugin.CurrentActivity;
+using Android.App;
+using Android.Content;
+using Android.Provider;
+
+
+namespace csApp.Droid.Tools
+{
+    class FileSystem : ITools
+    {
+
+        public string ExternalStorageDirectory()
+        {
+            // External storage's absolute path is returned only while it is mounted read-write;
+            // otherwise the Documents folder name constant is returned.
+            if (Android.OS.Environment.MediaMounted.Equals(Android.OS.Environment.ExternalStorageState))
+            {
+
+                return Android.OS.Environment.ExternalStorageDirectory.AbsolutePath.ToString();
+            }
+
+            else
+                return Android.OS.Environment.DirectoryDocuments;
+        }
+        public string DirectoryDocuments()
+        {
+            if (Android.OS.Environment.MediaMounted.Equals(Android.OS.Environment.ExternalStorageState))
+            {
+
+                return System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
+            }
+
+            else
+                return Android.OS.Environment.DirectoryDocuments;
+        }
+
+        public string SaveCountAsync(string msg)
+        {
+
+            // File.CreateText replaces any existing count.txt, so only the latest count is kept.
+            var path = System.IO.Path.Combine(ExternalStorageDirectory(), "count.txt");
+            using (StreamWriter outputFile = File.CreateText(path))
+            {
+                outputFile.WriteLineAsync(msg);
+            }
+            return path;
+        }
+
+        public void OpenSettings()
+        {
+            // Opens the system's application settings screen.
+            Intent intent = new Intent(Android.Provider.Settings.ActionApplicationSettings);
+            // NewTask is needed because the application context is not an activity.
+            intent.AddFlags(ActivityFlags.NewTask);
+            intent.AddFlags(ActivityFlags.MultipleTask);
+
+            var activity = Android.App.Application.Context;
+            activity.StartActivity(intent);
+        }
+
+	}
+}
