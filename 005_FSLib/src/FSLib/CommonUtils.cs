@@ -45,5 +45,57 @@ namespace FSLib
             }
         }
 
+        /// <summary>
+        /// Splits a packed 0xRRGGBB colour into its r, g and b channels, each 0..255.
+        /// </summary>
+        public static Tuple<double, double, double> toRGBF(int col)
+        {
+            double r = (col >> 16) & 0xFF;
+            double g = (col >> 8) & 0xFF;
+            double b = col & 0xFF;
+            return new Tuple<double, double, double>(r, g, b);
+        }
+
+        /// <summary>
+        /// The inverse of hsv2rgb: h in degrees (0 to below 360), s from 0 to 1, and v the largest
+        /// channel, on the channels' own scale. A grey gives h=0 and s=0.
+        /// </summary>
+        public static Tuple<double, double, double> rgb2hsv(double r, double g, double b)
+        {
+            double max = Math.Max(r, Math.Max(g, b));
+            double min = Math.Min(r, Math.Min(g, b));
+            double d = max - min;
+            if (d == 0)
+            {
+                return new Tuple<double, double, double>(0, 0, max);
+            }
+            double h;
+            if (max == r)
+            {
+                h = 60 * ((g - b) / d);
+                if (h < 0)
+                {
+                    h += 360;
+                }
+            }
+            else if (max == g)
+            {
+                h = 60 * ((b - r) / d + 2);
+            }
+            else
+            {
+                h = 60 * ((r - g) / d + 4);
+            }
+            return new Tuple<double, double, double>(h, d / max, max);
+        }
+
+        /// <summary>
+        /// Packs the r, g and b channels into 0xRRGGBB.
+        /// </summary>
+        public static int toValue(int r, int g, int b)
+        {
+            return (r << 16) | (g << 8) | b;
+        }
+
     }
 }

@@ -46,5 +46,18 @@ namespace FSLib
                 return x * x;
             }
         }
+
+        /// <summary>
+        /// The sum of the squares of the list, each squared by SquareFunction.
+        /// </summary>
+        public static int squareSum(FSharpList<int> xs)
+        {
+            int sum = 0;
+            foreach (int x in ListModule.Map<int, int>(new SquareFunction(), xs))
+            {
+                sum += x;
+            }
+            return sum;
+        }
     }
 }

@@ -55,5 +55,24 @@ namespace FSLib
             }
             return ad;
         }
+
+        /// <summary>
+        /// The three channels of cell (i, j) in index order: Item1 is channel 0 (b), Item2 is
+        /// channel 1 (g) and Item3 is channel 2 (r).
+        /// </summary>
+        public static System.Tuple<T, T, T> getCell<T>(T[, ,] ad, int i, int j)
+        {
+            return new System.Tuple<T, T, T>(ad[i, j, 0], ad[i, j, 1], ad[i, j, 2]);
+        }
+
+        /// <summary>
+        /// Writes the three channels of cell (i, j) in place, in the order getCell reads them.
+        /// </summary>
+        public static void setCell<T>(T[, ,] ad, int i, int j, T c0, T c1, T c2)
+        {
+            ad[i, j, 0] = c0;
+            ad[i, j, 1] = c1;
+            ad[i, j, 2] = c2;
+        }
     }
 }
