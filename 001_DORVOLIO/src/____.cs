@@ -1,7 +1,9 @@
 using DORVOLIO.Models;
 
-namespace DORVOLIO
+namespace DORVOLIO.Core
 {
+    public static class Data
+    {
     public enum 指定格式
     {
         原始表,
@@ -24,5 +26,6 @@ namespace DORVOLIO
         状态,
         类别,
         商品图片表
+    }
     }
 }

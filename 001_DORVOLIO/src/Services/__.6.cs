@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using DORVOLIO.Models;
+using static DORVOLIO.Core.Data;
 
 namespace DORVOLIO.Services
 {

@@ -1,0 +1,41 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+
+namespace DORVOLIO.Models
+{
+    public class Clients : INotifyPropertyChanged
+    {
+        public int ID { get; set; }
+        public string 客户名称 { get; set; } = "";
+        public string 电话 { get; set; } = "";
+        public string 税号 { get; set; } = "";
+        public string 地址 { get; set; } = "";
+        public string VIP卡号 { get; set; } = "";
+        public string 备注 { get; set; } = "";
+        public int 价格方式 { get; set; } = 1;
+        public double 消费合计 { get; set; }
+        public DateTime 最后消费日期 { get; set; }
+        public byte[] Picture { get; set; }
+        /// <summary>
+        /// 添加或更新 writes Picture to the database only when this is set.
+        /// </summary>
+        public bool UpdateImage { get; set; }
+
+        int pic;
+        /// <summary>
+        /// The cached photo's file name stem (the ID), set once the photo is there.
+        /// </summary>
+        public int PIC
+        {
+            get => pic;
+            set { pic = value; OnPropertyChanged(); }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = "")
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}
