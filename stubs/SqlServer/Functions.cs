@@ -26,7 +26,8 @@ namespace SqlServerStandIn
             c.CreateFunction<object, object>("isdate", v => v is string s && TryParseDate(s, out _) ? 1L : 0L, true);
             c.CreateFunction<object, object, object>("json_value", JsonValue, true);
             c.CreateFunction<object, object, object>("tsql_add", Add, true);
-            c.CreateFunction<object, object, object>("like", Like, true);
+            c.CreateFunction<object, object, object>("like", (p, v) => Like(p, v, null), true);
+            c.CreateFunction<object, object, object, object>("like", Like, true);
         }
 
         static bool IsNull(object v) => v == null || v is DBNull;
@@ -180,8 +181,8 @@ namespace SqlServerStandIn
             throw ConversionFailed(s, "int");
         }
 
-        /// <summary>value LIKE pattern, without case, with % _ and [ ] as in T-SQL.</summary>
-        static object Like(object pattern, object value)
+        /// <summary>value LIKE pattern [ESCAPE e], without case, with % _ and [ ] as in T-SQL.</summary>
+        static object Like(object pattern, object value, object escape)
         {
             if (IsNull(pattern) || IsNull(value)) return null;
             var rx = new StringBuilder("^");
@@ -189,7 +190,8 @@ namespace SqlServerStandIn
             for (int i = 0; i < p.Length; i++)
             {
                 char c = p[i];
-                if (c == '%') rx.Append("[\\s\\S]*");
+                if (escape is string e && e.Length == 1 && c == e[0] && i + 1 < p.Length) rx.Append(Regex.Escape(p[++i].ToString()));
+                else if (c == '%') rx.Append("[\\s\\S]*");
                 else if (c == '_') rx.Append("[\\s\\S]");
                 else if (c == '[' && p.IndexOf(']', i + 1) > i + 1)
                 {

@@ -54,7 +54,8 @@ namespace SqlServerStandIn
 
         // ---- tokens ----
 
-        static readonly Regex DateLiteral = new Regex(@"^\d{4}[-/]\d{1,2}[-/]\d{1,2}( \d{1,2}:\d{1,2}(:\d{1,2}(\.\d{1,7})?)?)?$");
+        // yyyy-m-d [time], yyyy/m/d [time] or yyyymmdd time; eight digits alone may be a barcode.
+        static readonly Regex DateLiteral = new Regex(@"^(\d{4}[-/]\d{1,2}[-/]\d{1,2}( +\d{1,2}:\d{1,2}(:\d{1,2}(\.\d{1,7})?)?)?|\d{8} +\d{1,2}:\d{1,2}(:\d{1,2}(\.\d{1,7})?)?)$");
 
         static List<Node> Tokenize(string s)
         {
