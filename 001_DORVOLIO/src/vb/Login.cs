@@ -82,7 +82,7 @@ namespace DORVOLIO
             vb.AuthoritysOld.Vouchers = 权("Vouchers");
             vb.AuthoritysOld.GodMode = 权("GodMode");
             vb.AuthoritysOld.EmployeeID = 数("EmployeeID");
-            vb.AuthoritysOld.EmployeName = 文("UserID");
+            vb.AuthoritysOld.EmployeName = 文("EmployeName");
             vb.AuthoritysOld.Email = 文("Email");
             vb.AuthoritysOld.UidPublic = 文("UidPublic");
             vb.AuthoritysOld.PhotoServer = 文("PhotoServer");

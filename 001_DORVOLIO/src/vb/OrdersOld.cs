@@ -10,10 +10,10 @@ namespace DORVOLIO.vb
     /// </summary>
     public static class OrdersOld
     {
-        public static void Set_log_sale(int OrderID, string Remark, int 代码, string 附加1, string 附加2)
+        public static void Set_log_sale(int OrderID, string Remark, int 代码, string IP, string 附加)
         {
-            SQL参数("insert into SaleLog (OrderID, Remark, Code, EmployeeID, LogDate) values (@p0, @p1, @p2, @p3, GETDATE())",
-                OrderID, Remark, 代码, AuthoritysOld.EmployeeID ?? 0);
+            SQL参数("insert into SaleLog (OrderID, Remark, EmployeeID, IP, LogDate) values (@p0, @p1, @p2, @p3, GETDATE())",
+                OrderID, Remark ?? "", AuthoritysOld.EmployeeID ?? 0, IP ?? "");
         }
 
         /// <summary>
@@ -83,9 +83,9 @@ select top 1 @p0, ProductID, BarCode, ProductName, @p1, @p2, " + (Tools.IsNumeri
         /// </summary>
         public static int NewPucharse(string OrderOnlineTxt, int SupplierID, string Remark, string IP)
         {
-            string id = SQL参数(@"insert into Purchases (PurchaseDate, SupplierID, EmployeeID, Status, OrderOnline, Remark, IP)
-values (GETDATE(), @p0, @p1, N'服务中', @p2, @p3, @p4) select scope_identity()",
-                SupplierID, AuthoritysOld.EmployeeID ?? 0, OrderOnlineTxt ?? "", Remark ?? "", IP ?? "");
+            string id = SQL参数(@"insert into Purchases (PurchaseDate, SupplierID, Status, OrderOnline, Remark, IP)
+values (GETDATE(), @p0, N'服务中', @p1, @p2, @p3) select scope_identity()",
+                SupplierID, OrderOnlineTxt ?? "", Remark ?? "", IP ?? "");
             return Tools.IsNumeric(id, true) ? int.Parse(id) : 0;
         }
 
@@ -108,7 +108,7 @@ from Products where BarCode=@p1", int.Parse(id), BarCode ?? "", Qty, Bultos, Bul
  (select sum(Quantity) from [Purchase Details] where PurchaseID=@p0 and [Purchase Details].ProductID=Products.ProductID)
 where ProductID in (select ProductID from [Purchase Details] where PurchaseID=@p0)
  and exists (select 1 from Purchases where PurchaseID=@p0 and Status<>N'已结账');
-update Purchases set Status=N'已结账' where PurchaseID=@p0;
+update Purchases set Status=N'已结账', SubTotal=(select isnull(sum(UnitPrice*Quantity),0) from [Purchase Details] where PurchaseID=@p0) where PurchaseID=@p0;
 select Status from Purchases where PurchaseID=@p0", id);
         }
     }
