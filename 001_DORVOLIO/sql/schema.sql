@@ -69,7 +69,9 @@ CREATE TABLE Config (
     ProductionRecord int NOT NULL DEFAULT 0,
     FeePaymentRecord int NOT NULL DEFAULT 0,
     SalesRecord int NOT NULL DEFAULT 0,
-    Picture varbinary(max) NULL
+    Picture varbinary(max) NULL,
+    SupplierID int NOT NULL DEFAULT 0,
+    PrinterIP nvarchar(100) NULL
 );
 
 CREATE TABLE Orders (

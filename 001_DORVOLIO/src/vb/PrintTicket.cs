@@ -6,6 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using DORVOLIO.Services;
 
 namespace DORVOLIO.vb
@@ -91,10 +92,45 @@ namespace DORVOLIO.vb
     public static class UpdateDB
     {
         /// <summary>
-        /// Brings the database up to the schema script that ships with this assembly.
+        /// Brings the database up to the schema script that ships with this assembly: a missing
+        /// table is created, a missing column added.
         /// </summary>
         public static void updateDB()
         {
+            string 脚本;
+            using (var r = new StreamReader(typeof(UpdateDB).Assembly.GetManifestResourceStream("schema.sql")))
+                脚本 = r.ReadToEnd();
+            foreach (Match 表 in Regex.Matches(脚本, @"CREATE TABLE (\[[^\]]+\]|\w+) \((.*?)\r?\n\);", RegexOptions.Singleline))
+            {
+                string 表名 = 表.Groups[1].Value;
+                var dt = new DataTable();
+                try
+                {
+                    using (var da = new SqlDataAdapter("select top 0 * from " + 表名, MsSQL.ConnectionString))
+                        da.Fill(dt);
+                }
+                catch (SqlException)
+                {
+                    执行(表.Value);
+                    continue;
+                }
+                foreach (string 列 in Regex.Split(表.Groups[2].Value, @",\s*\r?\n"))
+                {
+                    string 定义 = 列.Trim();
+                    if (!dt.Columns.Contains(定义.Split(' ')[0].Trim('[', ']')))
+                        执行("ALTER TABLE " + 表名 + " ADD " + 定义);
+                }
+            }
+        }
+
+        static void 执行(string sql)
+        {
+            using (var con = new SqlConnection(MsSQL.ConnectionString))
+            using (var cmd = new SqlCommand(sql, con))
+            {
+                con.Open();
+                cmd.ExecuteNonQuery();
+            }
         }
     }
 
