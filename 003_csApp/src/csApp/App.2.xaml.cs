@@ -21,6 +21,7 @@ namespace csApp
             resources.Add("boolenInverted", new BoolenInvertedConverter());
             resources.Add("formatDto", new FormatDto());
             resources.Add("imageConvert", new CacheImageConvertDSID());
+            resources.Add("Locator", new DORVOLIO.ViewModels.ViewModelLocator());
 
             resources.Add("Primary", Color.FromHex("#303030"));
             resources.Add("Accent", Color.White);
@@ -63,8 +64,8 @@ namespace csApp
             iconFontFamily.Platforms.Add(new On { Platform = new List<string>(1) { "Android" }, Value = "fa-solid-900.ttf#Font Awesome 5 Free" });
             resources.Add("IconFontFamily", iconFontFamily);
 
-            resources.Add("defaultTemplate", new DataTemplate(CreateDefaultTemplate));
-            resources.Add("formsTemplate", new DataTemplate(CreateFormsTemplate));
+            resources.Add("defaultTemplate", DefaultItemTemplate);
+            resources.Add("formsTemplate", XamarinFormsItemTemplate);
 
             var navigationPageStyle = new Style(typeof(NavigationPage));
             navigationPageStyle.Setters.Add(new Setter { Property = NavigationPage.BarBackgroundColorProperty, Value = resources["NavigationPrimary"] });

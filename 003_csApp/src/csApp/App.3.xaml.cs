@@ -1,9 +1,9 @@
 using DORVOLIO.ViewModels;
 using csApp.Convertor;
 using csApp.Models;
-using Plugin.Settings;
 using System;
 using System.Diagnostics;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -23,21 +23,11 @@ namespace csApp
     {
         public static event EventHandler<Page> 页面写完成事件;
         public static event EventHandler<int> 树根首次初始化写完成事件;
-        public App()
-        {
-            InitializeComponent();
-
-
-        }
         /// <summary>
         /// Static event, so subscribers always receive a null sender.
         /// </summary>
         public static void 执行页面写完成事件(Page page) =>页面写完成事件?.Invoke(null, page);
 
-        protected override void OnStart() { 检测网络断开(); 同步远端方法(); }
-
-        protected override async void OnSleep() { await 收尾(); }
-        protected override void OnResume() { resumeWork(); }
         protected override void OnAppLinkRequestReceived(Uri uri) { }
 
 
@@ -92,6 +82,13 @@ namespace csApp
         async Task 收尾()
         { await Task.Yield(); }
         static isNet isN1, isN2, isN3;
+        /// <summary>
+        /// The network that the last successful probe chose; Cts cancels the probes still running,
+        /// and mylog keeps their messages.
+        /// </summary>
+        public static string NetInUse;
+        public static CancellationTokenSource Cts = new CancellationTokenSource();
+        public static readonly StringBuilder mylog = new StringBuilder();
         //先初始最强网络
         static int detect网cnt = 0; //已经累计多少次了
         void 检测网络断开()

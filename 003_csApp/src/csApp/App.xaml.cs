@@ -8,8 +8,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using csApp.LocalNotifications;
 using Xamarin.Essentials;
-using MvvmCross;
-using Acr.UserDialogs;
 using System.Diagnostics;
 using System.Net.Http;
 using csApp.Views;
@@ -290,16 +288,20 @@ namespace csApp
         protected override void OnStart()
         {
             Console.WriteLine("OnStart");
+            检测网络断开();
+            同步远端方法();
         }
 
-        protected override void OnSleep()
+        protected override async void OnSleep()
         {
             Console.WriteLine("OnSleep");
+            await 收尾();
         }
 
         protected override void OnResume()
         {
             Console.WriteLine("OnResume");
+            resumeWork();
         }
     }
 }

@@ -8,6 +8,8 @@ using Android.Provider;
 using Android.Telephony;
 using DORVOLIO.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(csApp.Droid.DependencyServices.IPAddressManager))]
+[assembly: Xamarin.Forms.Dependency(typeof(csApp.Droid.DependencyServices.SQLite_Android))]
 namespace csApp.Droid.DependencyServices
 {
     class IPAddressManager : IIPAddressManager

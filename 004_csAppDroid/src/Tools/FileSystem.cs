@@ -1,16 +1,14 @@
-using DORVOLIO.Enums;
 using csApp.Droid.system;
 using csApp.Droid.Tools;
 using System;
 using System.IO;
 using Xamarin.Essentials;
 using Android.OS;
-using Plugin.CurrentActivity;
 using Android.App;
 using Android.Content;
 using Android.Provider;
 
-
+[assembly: Xamarin.Forms.Dependency(typeof(csApp.Droid.Tools.FileSystem))]
 namespace csApp.Droid.Tools
 {
     class FileSystem : ITools
@@ -64,6 +62,9 @@ namespace csApp.Droid.Tools
             var activity = Android.App.Application.Context;
             activity.StartActivity(intent);
         }
+
+        /// <summary>Android has no file dialog; the gallery is used instead.</summary>
+        public string openFileDialog() => null;
 
 	}
 }

@@ -1,5 +1,6 @@
 using DORVOLIO.Services;
 
+[assembly: Xamarin.Forms.Dependency(typeof(csApp.Droid.system.Preferences))]
 namespace csApp.Droid.system
 {
     public class Preferences : IPreferences

@@ -12,7 +12,7 @@ namespace DORVOLIO.Services
         {
             if (!string.IsNullOrWhiteSpace(coreID))
             {
-                return 公共方法.建立连接字符串(coreID, null, false);
+                return Connector.建立连接字符串(coreID);
             }
             else
             {

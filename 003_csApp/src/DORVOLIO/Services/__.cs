@@ -7,6 +7,8 @@ namespace DORVOLIO.Services
 		public 配置()
 		{
 		}
+
+		public 全局变量 app配置项() => csApp.Startup.serviceProvider.GetService(typeof(GlobalValue)) as 全局变量;
 	}
 
 }

@@ -10,6 +10,7 @@ using csApp;
 using ZXing.Net.Mobile.Forms;
 using DORVOLIO;
 using DORVOLIO.Services;
+using DORVOLIO.Core;
 
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Input;
+using DORVOLIO.Core;
 using Xamarin.Forms;
 
 namespace DORVOLIO.ViewModels

@@ -1,4 +1,3 @@
-using DORVOLIO.cs.Service;
 using csApp;
 using System;
 using System.Windows.Input;

@@ -1,4 +1,3 @@
-using DORVOLIO.cs;
 using DORVOLIO.Services;
 using DORVOLIO.Models;
 using csApp;

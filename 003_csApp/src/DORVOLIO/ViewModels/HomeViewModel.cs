@@ -446,7 +446,8 @@ namespace DORVOLIO.ViewModels
         async void 获取首页布局()
         {
             string jsonpath = "https://pos.example/web/json/home.json";
-            HomeService = await _restService.GetHomeServiceAsync(jsonpath);
+            // An unreachable or empty home.json leaves the default layout.
+            HomeService = await _restService.GetHomeServiceAsync(jsonpath) ?? new DORVOLIO.Services.HomeService();
             // Same rule as in 决策显示: a logged-in user always gets the product button.
             HomeService.BtnProductIsEnabled = 公共.用户权限.已登录 || HomeService.BtnProductIsEnabled;
         }

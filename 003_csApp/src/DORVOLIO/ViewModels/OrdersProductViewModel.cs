@@ -1,6 +1,5 @@
 using DORVOLIO.Models;
 using csApp.Models;
-using csApp.Models.POSsiteModel;
 using csApp.Views;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using DORVOLIO.Models;
 using DORVOLIO.Services;
 using csApp.Models;
-using csApp.Models.POSsiteModel;
 using csApp.Views;
 using Microsoft.Extensions.DependencyInjection;
 using Plugin.Permissions.Abstractions;

@@ -1,8 +1,6 @@
-using DORVOLIO.Helper;
 using DORVOLIO.Models;
 using DORVOLIO.Services;
 using csApp.Models;
-using csApp.Resx;
 using FreeSql;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Helpers;

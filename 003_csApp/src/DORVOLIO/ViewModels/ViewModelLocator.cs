@@ -5,5 +5,8 @@ namespace DORVOLIO.ViewModels
         public ViewModelLocator()
         {
         }
+
+        /// <summary>SupplierEntryPage's view model (its XAML binds Locator.SupplierEntry).</summary>
+        public SupplierEntryViewModel SupplierEntry => new SupplierEntryViewModel();
     }
 }

@@ -39,6 +39,12 @@ namespace csApp.Models
         确认,
         显示数量,
         数量改变,
+        ItemTapped,
+        SelectClient,
+        EditProduct,
+        扫描结果,
+        拍照结果,
+        SelectSupplier,
         }
     }
 }

@@ -1,7 +1,7 @@
 using DORVOLIO.Models;
 using DORVOLIO.vb;
 
-namespace csApp.Services
+namespace DORVOLIO.Models
 {
     public interface ICfg
     {

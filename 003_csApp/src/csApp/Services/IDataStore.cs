@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace csApp.Services
+namespace DORVOLIO.Services
 {
     public interface IDataStore<T>
     {

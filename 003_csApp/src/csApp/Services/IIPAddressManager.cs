@@ -1,6 +1,6 @@
 using DORVOLIO.Models;
 
-namespace csApp.Services
+namespace DORVOLIO.Services
 {
     public interface IIPAddressManager
     {

@@ -1,4 +1,5 @@
 using DORVOLIO.Models;
+using DORVOLIO.Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;

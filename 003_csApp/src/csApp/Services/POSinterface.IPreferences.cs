@@ -1,4 +1,4 @@
-namespace csApp.Services
+namespace DORVOLIO.Services
 {
     public interface IPreferences
     {

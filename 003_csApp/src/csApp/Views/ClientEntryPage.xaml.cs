@@ -1,4 +1,3 @@
-using DORVOLIO.iServices;
 using DORVOLIO.Models;
 using DORVOLIO.ViewModels;
 using csApp.Models;

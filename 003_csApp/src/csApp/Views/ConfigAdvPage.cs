@@ -4,7 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DORVOLIO.ViewModels;
 using DORVOLIO.Helpers;
-using csApp.Models.常量;
+using static csApp.Models.常量;
 
 namespace csApp.Views
 {

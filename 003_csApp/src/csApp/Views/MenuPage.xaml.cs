@@ -83,7 +83,7 @@ namespace csApp.Views
             // events, so editing the old one in place would not refresh the ListView.
             menuItems = new List<HomeMenuItem>
             {
-                new HomeMenuItem {Id = MenuItemType.Browse, Title = "主页",PageType = typeof(HomePage) },
+                new HomeMenuItem {Id = MenuItemType.Home, Title = "主页",PageType = typeof(HomePage) },
                 new HomeMenuItem {Id = MenuItemType.Search, Title = "查询",PageType = typeof(ProductsPublicPage) }
             };
 
@@ -113,7 +113,7 @@ namespace csApp.Views
                 }
             }
             // The same page serves login and logout; only the title follows the login state.
-            menuItems.Add(new HomeMenuItem { Id = MenuItemType.Logout, Title = 公共.用户权限.已登录 ? "注销" : "登录", PageType = typeof(UserProfilePage) });
+            menuItems.Add(new HomeMenuItem { Id = MenuItemType.Login, Title = 公共.用户权限.已登录 ? "注销" : "登录", PageType = typeof(UserProfilePage) });
             menuItems.Add(new HomeMenuItem { Id = MenuItemType.Config, Title = "设置", PageType = typeof(ConfigPage) });
             menuItems.Add(new HomeMenuItem { Id = MenuItemType.About, Title = "关于", PageType = typeof(AboutPage) });
 

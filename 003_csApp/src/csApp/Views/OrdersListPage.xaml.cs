@@ -3,7 +3,6 @@ using System.Diagnostics;
 using csApp.Models;
 using DORVOLIO.Models;
 using DORVOLIO.Services;
-using DORVOLIO.余额表;
 using DORVOLIO.ViewModels;
 using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using csApp.Model;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -26,7 +25,7 @@ namespace csApp.Views
         private void InitializeComponent()
         {
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
             BackgroundColor = new Color(1, 1, 1, 1);
 
             var grid = new Grid { RowSpacing = 1, ColumnSpacing = 1 };

@@ -1,5 +1,4 @@
-using csApp.Models.常量;
-using FreeSql.Internal.Model;
+using static csApp.Models.常量;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

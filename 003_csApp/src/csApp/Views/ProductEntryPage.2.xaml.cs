@@ -1,10 +1,4 @@
 using DORVOLIO.ViewModels;
-using dorvolio.vm;
-using csApp.AppCode;
-using csApp.AppCode.Models;
-using csApp.BLE;
-using csApp.Service;
-using csApp.ViewModels.Products;
 using GalaSoft.MvvmLight.Command;
 using System;
 using Xamarin.Essentials;
@@ -238,26 +232,6 @@ namespace csApp.Views
                 TitleColor = (Color)FindResource("PrimarySelectBtn"),
                 FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Picker))
             };
-        }
-
-        void Editor_Focused(System.Object sender, FocusEventArgs e)
-        {
-            // Only the name, barcode and code entries subscribe, so sender is always an Entry
-            // here.
-            var editor = sender as Entry;
-            // Runs once, 500 ms after focus, because returning false stops the timer. On focus it
-            // selects the entry's whole text so typing replaces it.
-            Device.StartTimer(TimeSpan.FromMilliseconds(500), () =>
-            {
-                // Cursor and selection changes must run on the UI thread.
-                Device.BeginInvokeOnMainThread(() =>
-                {
-                    editor.CursorPosition = 0;
-                    // A null Text selects nothing instead of throwing.
-                    editor.SelectionLength = editor.Text?.Length ?? 0;
-                });
-                return false;
-            });
         }
     }
 }

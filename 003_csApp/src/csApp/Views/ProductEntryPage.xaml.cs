@@ -73,6 +73,22 @@ namespace csApp.Views
             // Stays null if the sender is not an Entry, which sends later scans back to the
             // barcode field.
             focus_ctrl = sender as Entry;
+            // Only the name, barcode and code entries subscribe, so sender is always an Entry
+            // here.
+            var editor = sender as Entry;
+            // Runs once, 500 ms after focus, because returning false stops the timer. On focus it
+            // selects the entry's whole text so typing replaces it.
+            Device.StartTimer(TimeSpan.FromMilliseconds(500), () =>
+            {
+                // Cursor and selection changes must run on the UI thread.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    editor.CursorPosition = 0;
+                    // A null Text selects nothing instead of throwing.
+                    editor.SelectionLength = editor.Text?.Length ?? 0;
+                });
+                return false;
+            });
         }
 
         protected override void OnParentSet()

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using csApp.Models.常量;
+using static csApp.Models.常量;
 using System.IO;
 using DORVOLIO.Services;
 using DORVOLIO.ViewModels;

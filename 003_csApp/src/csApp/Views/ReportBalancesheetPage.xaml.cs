@@ -1,7 +1,6 @@
 using DORVOLIO.Models;
 using DORVOLIO.ViewModels;
 using csApp.Models;
-using csApp.Validations;
 using System;
 
 using Xamarin.Forms;

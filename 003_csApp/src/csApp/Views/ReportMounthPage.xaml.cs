@@ -2,7 +2,7 @@ using System;
 using DORVOLIO.Models;
 using DORVOLIO.ViewModels;
 using csApp.Models;
-using csApp.Models.常量;
+using static csApp.Models.常量;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,7 +1,7 @@
 using DORVOLIO.Models;
 using DORVOLIO.ViewModels;
 using csApp.Models;
-using csApp.Models.常量;
+using static csApp.Models.常量;
 using System;
 using Xamarin.Forms;
 using static csApp.Models.常量.MsgType;

@@ -1,5 +1,4 @@
 using DORVOLIO.Core;
-using DORVOLIO.Core.DTO.Entity;
 using DORVOLIO.Models.Entity;
 using DORVOLIO.Services;
 using csApp.Models;
@@ -15,7 +14,6 @@ using Plugin.Media.Abstractions;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Microsoft.Extensions.DependencyInjection;
-using csApp.XFService;
 using ZXing.Net.Mobile.Forms;
 using System.Threading.Tasks;
 

@@ -1,9 +1,8 @@
 using System;
 using DORVOLIO.Models.Entity;
 using DORVOLIO.ViewModels;
-using DORVOLIO.Views;
 using GalaSoft.MvvmLight.Messaging;
-using csApp.Models.常量;
+using static csApp.Models.常量;
 using Xamarin.Forms;
 namespace csApp.Views
 {

@@ -1,7 +1,6 @@
-using csApp.Models.常量;
+using static csApp.Models.常量;
 using csApp.Views;
 using DORVOLIO.Models;
-using csApp.Views.Item;
 using System;
 using System.ComponentModel;
 using Xamarin.Forms;

@@ -1,0 +1,32 @@
+using DORVOLIO.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using static csApp.Models.常量;
+
+namespace csApp.Views
+{
+    /// <summary>The product list (ProductsViewModel): search, category filter and scan.</summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ProductsPage : ContentPage
+    {
+        public ProductsPage()
+        {
+            InitializeComponent();
+            BindingContext = new ProductsViewModel(Navigation);
+        }
+
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            // A null parent means the page was removed, so the view model is released.
+            if (Parent == null)
+                DisposeBindingContext();
+        }
+
+        protected void DisposeBindingContext()
+        {
+            BindingContext = null;
+            MessagingCenter.Send(this, MsgType.注销.ToString());
+        }
+    }
+}
