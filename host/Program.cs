@@ -21,6 +21,8 @@ namespace Host
             Directory.CreateDirectory(Path.Combine(home, "Documents"));
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("STANDIN_PREFS", Path.Combine(home, "prefs"));
+            if (Environment.GetEnvironmentVariable("STANDIN_DROPBOX") == null)
+                Environment.SetEnvironmentVariable("STANDIN_DROPBOX", Path.Combine(home, "dropbox"));
 
             var server = new SqlServerStandIn.Server(0, Path.Combine(home, "sqlserver"));
             server.Start();
