@@ -67,6 +67,8 @@ namespace Tests
             server.Stop();
             SqlConnection.ClearAllPools();
             Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("STANDIN_PREFS", null);
+            Environment.SetEnvironmentVariable("STANDIN_DROPBOX", null);
             try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
     }
@@ -120,10 +122,11 @@ namespace Tests
             {
                 foreach (var item in items.Skip(1).Append(items[0]))
                 {
+                    main.IsPresented = true;
                     list.NotifyRowTapped(items.IndexOf(item), null);
                     // The login entry leads to the home page, where the user logs in.
                     var expected = item.Id == MenuItemType.Login ? typeof(HomePage) : item.PageType;
-                    for (int i = 0; i < 100 && ((NavigationPage)main.Detail).CurrentPage.GetType() != expected; i++)
+                    for (int i = 0; i < 100 && (main.IsPresented || ((NavigationPage)main.Detail).CurrentPage.GetType() != expected); i++)
                         Thread.Sleep(20);
                     Assert.IsType(expected, ((NavigationPage)main.Detail).CurrentPage);
                     Assert.False(main.IsPresented);
