@@ -1,10 +1,14 @@
 // Stand-in for the Android host's platform (Xamarin.Forms.Platform.Android), which can't run here:
-// it reports RuntimePlatform "Android", runs main-thread work inline and timers on the thread pool,
-// measures nothing, and answers the page dialogs (DisplayAlert, DisplayActionSheet,
-// DisplayPromptAsync) from Answers, printing each. With Answers empty, an alert is accepted and a
-// sheet or prompt is cancelled. The host example and the tests share it.
+// it reports RuntimePlatform "Android", runs main-thread work inline (under MainThread, the
+// synchronization context that the thread starting the app gets) and timers on the thread pool,
+// finishes a navigation push or pop on a later turn as a renderer's animation does, keeps the
+// isolated store (image cache) in a folder under the temp folder, measures nothing, and answers the
+// page dialogs (DisplayAlert, DisplayActionSheet, DisplayPromptAsync) from Answers, printing each.
+// With Answers empty, an alert is accepted and a sheet or prompt is cancelled. The host example and
+// the tests share it.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -23,6 +27,9 @@ namespace Host
         /// <summary>The answers to the next dialogs: an alert's button, a sheet's choice, a prompt's text.</summary>
         public static readonly ConcurrentQueue<string> Answers = new ConcurrentQueue<string>();
 
+        /// <summary>The main thread's synchronization context, as Android's UI thread has one.</summary>
+        public static readonly MainThreadContext MainThread = new MainThreadContext();
+
         static readonly object subscriber = new object();
         static bool initialized;
 
@@ -32,6 +39,7 @@ namespace Host
             if (initialized)
                 return;
             initialized = true;
+            SynchronizationContext.SetSynchronizationContext(MainThread);
             var platform = new HeadlessPlatform();
             Device.PlatformServices = platform;
             Device.Info = new PhoneInfo();
@@ -67,6 +75,13 @@ namespace Host
             {
                 if (e is Page page)
                     page.IsPlatformEnabled = true;
+                if (e is INavigationPageController nav)
+                {
+                    nav.PushRequested -= Animate;
+                    nav.PushRequested += Animate;
+                    nav.PopRequested -= Animate;
+                    nav.PopRequested += Animate;
+                }
                 foreach (var child in ((IElementController)e).LogicalChildren)
                     Enable(child);
             }
@@ -75,11 +90,15 @@ namespace Host
                 Enable(app.MainPage);
         }
 
+        /// <summary>A push or pop ends on a later turn, as when the renderer's animation is over.</summary>
+        static void Animate(object sender, NavigationRequestedEventArgs args) =>
+            args.Task = Task.Delay(50).ContinueWith(_ => true);
+
         public bool IsInvokeRequired => false;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
         public string RuntimePlatform => Device.Android;
 
-        public void BeginInvokeOnMainThread(Action action) => action();
+        public void BeginInvokeOnMainThread(Action action) => MainThread.Send(_ => action(), null);
 
         public Ticker CreateTicker() => new HeadlessTicker();
 
@@ -109,8 +128,7 @@ namespace Host
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) =>
             new HttpClient().GetStreamAsync(uri, cancellationToken);
 
-        public IIsolatedStorageFile GetUserStoreForApplication() =>
-            throw new NotSupportedException("no isolated storage on this host");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStore();
 
         public void OpenUriAction(Uri uri) => Console.WriteLine("[open] " + uri);
 
@@ -137,6 +155,56 @@ namespace Host
             public override Size PixelScreenSize => new Size(1080, 1920);
             public override Size ScaledScreenSize => new Size(360, 640);
             public override double ScalingFactor => 3;
+        }
+
+        /// <summary>
+        /// Runs what is posted at once, on the poster's thread, as the main thread. An exception that
+        /// an async void handler throws is printed and kept in Errors, where Android would stop the app.
+        /// </summary>
+        public class MainThreadContext : SynchronizationContext
+        {
+            public readonly List<Exception> Errors = new List<Exception>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                try { Send(d, state); }
+                catch (Exception e)
+                {
+                    Console.WriteLine("[main thread] " + e);
+                    lock (Errors) Errors.Add(e);
+                }
+            }
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                var before = Current;
+                SetSynchronizationContext(this);
+                try { d(state); }
+                finally { SetSynchronizationContext(before); }
+            }
+        }
+
+        /// <summary>The app's isolated store: a folder under the temp folder.</summary>
+        class FolderStore : IIsolatedStorageFile
+        {
+            static readonly string root = Path.Combine(Path.GetTempPath(), "csapp-host", "IsolatedStorage");
+
+            static string Full(string path) => Path.Combine(root, path);
+
+            public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) =>
+                Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) =>
+                Task.FromResult<Stream>(new FileStream(Full(path), mode, access));
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) =>
+                Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
         }
 
         class HeadlessTicker : Ticker

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
@@ -9,6 +9,7 @@ using CSApp.BC;
 using csApp.Views;
 using DORVOLIO.Models;
 using DORVOLIO.Services;
+using DORVOLIO.ViewModels;
 using Host;
 using Microsoft.Extensions.DependencyInjection;
 using Xamarin.Forms;
@@ -27,19 +28,13 @@ namespace Tests
         public string Dir { get; } = Path.Combine(Path.GetTempPath(), "AppTests-" + Guid.NewGuid().ToString("N"));
         public csApp.App App { get; }
         public GlobalValue 公共 { get; }
+        public int Port => server.Port;
 
         public AppStart()
         {
             server = new SqlServerStandIn.Server(0, Path.Combine(Dir, "sql"));
             server.Start();
-            using (var con = new SqlConnection($"Data Source=127.0.0.1,{server.Port};Initial Catalog=apptest;User ID=sa;Password=x"))
-            using (var cmd = new SqlCommand("INSERT INTO Categories (CategoryName) VALUES (@a); INSERT INTO Categories (CategoryName) VALUES (@b)", con))
-            {
-                cmd.Parameters.AddWithValue("@a", "饮料");
-                cmd.Parameters.AddWithValue("@b", "零食");
-                con.Open();
-                cmd.ExecuteNonQuery();
-            }
+            Exec("INSERT INTO Categories (CategoryName) VALUES (@p0); INSERT INTO Categories (CategoryName) VALUES (@p1)", "饮料", "零食");
 
             // The app's documents folder is HOME/Documents; its settings file lies in Photo there.
             Environment.SetEnvironmentVariable("HOME", Dir);
@@ -58,8 +53,43 @@ namespace Tests
             HeadlessPlatform.Attach(App);
             App.SendStart();
             公共 = csApp.Startup.serviceProvider.GetRequiredService<GlobalValue>();
-            for (int i = 0; i < 200 && 公共.类别list == null; i++)
-                Thread.Sleep(50);
+            Wait(() => 公共.类别list != null, 10000);
+        }
+
+        /// <summary>Runs SQL on the app's database, with the values as @p0, @p1, ...</summary>
+        public void Exec(string sql, params object[] values) => Query(sql, values);
+
+        public DataTable Query(string sql, params object[] values)
+        {
+            using (var con = new SqlConnection($"Data Source=127.0.0.1,{server.Port};Initial Catalog=apptest;User ID=sa;Password=x"))
+            using (var cmd = new SqlCommand(sql, con))
+            {
+                for (int i = 0; i < values.Length; i++)
+                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                var table = new DataTable();
+                new SqlDataAdapter(cmd).Fill(table);
+                return table;
+            }
+        }
+
+        /// <summary>Logs in as the app's login does, adding the staff row t9 (every right) first.</summary>
+        public void LogIn(string user = "t9", string password = "0")
+        {
+            if (Query("SELECT UserID FROM Config WHERE UserID = @p0", "t9").Rows.Count == 0)
+                Exec("INSERT INTO Config (UserID, Password, EmployeName, Config, ReportDay, ReportMonth, ReportHide, OrderList, Sale_Product_Customer, Purchase_PricePurchase, CustomerPay, Vouchers)"
+                    + " VALUES ('t9', '0', 'T9', 1, 1, 1, 1, 1, 1, 1, 1, 1)");
+            公共.appSetting.DSUser = user;
+            公共.appSetting.DSPassword = password;
+            new UserEntryViewModel(null, null).登录Command.Execute(null);
+            Wait(() => 公共.用户权限.已登录);
+        }
+
+        /// <summary>Waits until done holds, or ms have passed; returns done().</summary>
+        public static bool Wait(Func<bool> done, int ms = 5000)
+        {
+            for (int i = 0; i < ms / 20 && !done(); i++)
+                Thread.Sleep(20);
+            return done();
         }
 
         public void Dispose()
@@ -70,18 +100,6 @@ namespace Tests
             Environment.SetEnvironmentVariable("STANDIN_PREFS", null);
             Environment.SetEnvironmentVariable("STANDIN_DROPBOX", null);
             try { Directory.Delete(Dir, true); } catch (IOException) { }
-        }
-    }
-
-    /// <summary>Collects what async void handlers throw, running each posted callback at once.</summary>
-    sealed class CatchingContext : SynchronizationContext
-    {
-        public readonly List<Exception> Errors = new List<Exception>();
-
-        public override void Post(SendOrPostCallback d, object state)
-        {
-            try { d(state); }
-            catch (Exception e) { lock (Errors) Errors.Add(e); }
         }
     }
 
@@ -115,7 +133,8 @@ namespace Tests
             var main = (MainPage)start.App.MainPage;
             var list = main.Master.FindByName<ListView>("ListViewMenu");
             var items = list.ItemsSource.Cast<HomeMenuItem>().ToList();
-            var context = new CatchingContext();
+            var context = HeadlessPlatform.MainThread;
+            context.Errors.Clear();
             var before = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(context);
             try
@@ -126,8 +145,7 @@ namespace Tests
                     list.NotifyRowTapped(items.IndexOf(item), null);
                     // The login entry leads to the home page, where the user logs in.
                     var expected = item.Id == MenuItemType.Login ? typeof(HomePage) : item.PageType;
-                    for (int i = 0; i < 100 && (main.IsPresented || ((NavigationPage)main.Detail).CurrentPage.GetType() != expected); i++)
-                        Thread.Sleep(20);
+                    AppStart.Wait(() => !main.IsPresented && ((NavigationPage)main.Detail).CurrentPage.GetType() == expected, 2000);
                     Assert.IsType(expected, ((NavigationPage)main.Detail).CurrentPage);
                     Assert.False(main.IsPresented);
                 }

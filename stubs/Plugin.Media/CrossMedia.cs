@@ -17,6 +17,9 @@ namespace Plugin.Media
     {
         public bool IsCameraAvailable => true;
         public bool IsTakePhotoSupported => true;
+        public bool IsPickPhotoSupported => true;
+        public bool IsTakeVideoSupported => true;
+        public bool IsPickVideoSupported => true;
 
         public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options) => Photo("camera");
 
@@ -37,6 +40,9 @@ namespace Plugin.Media.Abstractions
     {
         bool IsCameraAvailable { get; }
         bool IsTakePhotoSupported { get; }
+        bool IsPickPhotoSupported { get; }
+        bool IsTakeVideoSupported { get; }
+        bool IsPickVideoSupported { get; }
         Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
         Task<MediaFile> PickPhotoAsync(PickMediaOptions options);
     }
