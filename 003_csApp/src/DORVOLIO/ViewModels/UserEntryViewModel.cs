@@ -28,7 +28,8 @@ namespace DORVOLIO.ViewModels
         public const string MIME_TYPE = "application/es.rennono.core";
         private bool _NFCIsEnabled = false;
         public INavigation Navigation { get; set; }
-        public string 登录Btn { get; set; }
+        private string _登录Btn;
+        public string 登录Btn { get => _登录Btn; set => SetProperty(ref _登录Btn, value); }
         public ICommand 登录Command { get; }
         public ICommand 拍照Command { get; }
         public ICommand NFC存卡Command { get; private set; }
@@ -137,7 +138,7 @@ namespace DORVOLIO.ViewModels
             {
                 if (公共.用户权限.已登录)
                 {
-                    OnAppearing();
+                    nfc初始化();
                     MessagingCenter.Send(this, MsgType.Authent.ToString());
                 }
                 var ss = record.Message.Split(":");
