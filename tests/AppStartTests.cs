@@ -49,6 +49,7 @@ namespace Tests
 
             HeadlessPlatform.Init();
             Assembly.Load("csApp.Droid");
+            csApp.App.类别表 = null; // static: as in a fresh process, not the last test class's app
             App = new csApp.App();
             HeadlessPlatform.Attach(App);
             App.SendStart();
