@@ -6,12 +6,24 @@ namespace DORVOLIO.Models
 {
     public class Clients : INotifyPropertyChanged
     {
-        public int ID { get; set; }
+        int id;
+        /// <summary>Set by the save of a new client; the entry page shows it.</summary>
+        public int ID
+        {
+            get => id;
+            set { id = value; OnPropertyChanged(); }
+        }
         public string 客户名称 { get; set; } = "";
         public string 电话 { get; set; } = "";
         public string 税号 { get; set; } = "";
         public string 地址 { get; set; } = "";
-        public string VIP卡号 { get; set; } = "";
+        string vip卡号 = "";
+        /// <summary>Set by the card scan; the entry page shows it.</summary>
+        public string VIP卡号
+        {
+            get => vip卡号;
+            set { vip卡号 = value; OnPropertyChanged(); }
+        }
         public string 备注 { get; set; } = "";
         public int 价格方式 { get; set; } = 1;
         public double 消费合计 { get; set; }

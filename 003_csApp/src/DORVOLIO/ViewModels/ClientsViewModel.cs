@@ -6,6 +6,7 @@ using csApp.Views;
 using Microsoft.Extensions.DependencyInjection;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -48,13 +49,17 @@ namespace DORVOLIO.ViewModels
                 搜索();
             }
 
+            // Each handler acts only on messages from its own page's navigation stack: the 客户
+            // menu's list, an order's list and the order can be open at once.
             MessagingCenter.Subscribe<ClientListViewItemTappedBehavior, Clients>(this, csApp.Models.常量.MsgType.ItemTapped.ToString(), async (sender, arg) =>
             {
+                if (!同栈(sender.Navigation)) return;
                 await Navigation.PushAsync(new ClientEntryPage(arg));
             });
 
             MessagingCenter.Subscribe<ClientEntryViewModel, string[]>(this, csApp.Models.常量.MsgType.SelectClient.ToString(), async (sender, arg) =>
             {
+                if (!同栈(sender.Navigation)) return;
                 // When the list was opened from an order, a selection pops this page too.
                 // Otherwise the list is searched again using the returned ID.
                 if (是订单跳转)
@@ -70,10 +75,11 @@ namespace DORVOLIO.ViewModels
 
             });
 
-            // On 注销 from ClientsPage, all three subscriptions are removed so the handlers stop
-            // firing.
+            // On 注销 from its own ClientsPage, all three subscriptions are removed so the handlers
+            // stop firing.
             MessagingCenter.Subscribe<ClientsPage>(this, csApp.Models.常量.MsgType.注销.ToString(), (sender) =>
             {
+                if (sender.Navigation != Navigation) return;
                 MessagingCenter.Unsubscribe<ClientListViewItemTappedBehavior, Clients>(this, csApp.Models.常量.MsgType.ItemTapped.ToString());
                 MessagingCenter.Unsubscribe<ClientEntryViewModel, string[]>(this, csApp.Models.常量.MsgType.SelectClient.ToString());
                 MessagingCenter.Unsubscribe<ClientsPage>(this, csApp.Models.常量.MsgType.注销.ToString());
@@ -81,6 +87,9 @@ namespace DORVOLIO.ViewModels
         }
 
 
+
+        /// <summary>True when the sender's page is in the same navigation stack as this list.</summary>
+        bool 同栈(INavigation 来源) => 来源.NavigationStack.FirstOrDefault() == Navigation.NavigationStack.FirstOrDefault();
 
         private List<Clients> items;
         public List<Clients> Items
@@ -207,9 +216,13 @@ namespace DORVOLIO.ViewModels
 
     public class ClientListViewItemTappedBehavior : Behavior<ListView>
     {
+        /// <summary>The list's navigation, so that only its own page's stack acts on a tap.</summary>
+        public INavigation Navigation { get; private set; }
+
         protected override void OnAttachedTo(ListView bindable)
         {
             base.OnAttachedTo(bindable);
+            Navigation = bindable.Navigation;
             bindable.ItemTapped += OnListViewItemTapped;
         }
 

@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Newtonsoft.Json.Linq;
@@ -162,6 +163,8 @@ namespace DORVOLIO.ViewModels
         public void 订阅()
         {
             MessagingCenter.Subscribe<ClientEntryViewModel, string[]>(this, MsgType.SelectClient.ToString(), async (sender, arg) => {
+                // Only a client chosen in this order's own navigation stack.
+                if (sender.Navigation.NavigationStack.FirstOrDefault() != Navigation.NavigationStack.FirstOrDefault()) return;
                 string SQL_CMD_1 = $"Update Orders set CustomerID=N'{arg[0]?.Replace("'", "''")}' where OrderID={ContextOrder.OrderID}";
                 await 全局Pos.SQL_quiry1A(SQL_CMD_1, false);
                 ContextOrder.客户ID = arg[0];

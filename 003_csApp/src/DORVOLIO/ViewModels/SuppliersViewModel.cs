@@ -48,6 +48,8 @@ namespace DORVOLIO.ViewModels
             _fsql = 公共.fsql;
             IsEnabledPrimaryButton = 公共.用户权限.Sale_Product_Customer;
             搜索();
+            // A supplier saved or chosen on the entry page shows in the list.
+            MessagingCenter.Subscribe<csApp.Views.SupplierEntryPage, string[]>(this, 常量.MsgType.SelectSupplier.ToString(), (sender, arg) => 搜索());
         }
 
         public bool IsEnabledPrimaryButton

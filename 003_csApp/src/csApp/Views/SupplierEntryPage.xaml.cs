@@ -93,11 +93,17 @@ namespace csApp.Views
 
         private void 保存按钮点击(object sender, EventArgs e)
         {
-            保存供应商();
+            // Only the toolbar's button can say 保存并返回 (a new supplier); it returns too.
+            保存供应商(sender == btnSave && btnSave.Text == "保存并返回");
         }
-        private async void 保存供应商()
+        private async void 保存供应商(bool 返回 = true)
         {
-
+            // Inserts when the key is new and updates otherwise, as SuppliersViewModel saves one.
+            await _fsql.GetRepository<Suppliers>().InsertOrUpdateAsync((Suppliers)BindingContext);
+            if (返回)
+            {
+                await 选择并返回();
+            }
         }
         private async Task 选择并返回()
         {

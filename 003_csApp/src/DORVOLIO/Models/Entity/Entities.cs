@@ -3,23 +3,34 @@ using FreeSql.DataAnnotations;
 
 namespace DORVOLIO.Models.Entity
 {
-    /// <summary>A supplier as the list shows it, read from the Suppliers table through FreeSql.</summary>
+    /// <summary>
+    /// The whole supplier record; ID is the name of its photo. The entry page binds the client
+    /// page's names, which stand for the columns here; a field without a column stays empty.
+    /// </summary>
     [Table(Name = "Suppliers")]
-    public class SuppliersLite
+    public class Suppliers
     {
         [Column(IsPrimary = true, IsIdentity = true)]
         public int SupplierID { get; set; }
         public string CompanyName { get; set; }
         public string Phone { get; set; }
         public string City { get; set; }
-    }
+        public string Address { get; set; }
 
-    /// <summary>The whole supplier record; ID is the name of its photo.</summary>
-    [Table(Name = "Suppliers")]
-    public class Suppliers : SuppliersLite
-    {
         [Column(IsIgnore = true)]
         public int ID => SupplierID;
+        [Column(IsIgnore = true)]
+        public string 客户名称 { get => CompanyName; set => CompanyName = value; }
+        [Column(IsIgnore = true)]
+        public string 电话 { get => Phone; set => Phone = value; }
+        [Column(IsIgnore = true)]
+        public string 地址 { get => Address; set => Address = value; }
+    }
+
+    /// <summary>A supplier as the list shows it, read from the Suppliers table through FreeSql.</summary>
+    [Table(Name = "Suppliers")]
+    public class SuppliersLite : Suppliers
+    {
     }
 
     /// <summary>A product as the public search shows it, read from the Products table.</summary>
