@@ -1,6 +1,7 @@
 using DORVOLIO.ViewModels;
 using csApp.Convertor;
 using csApp.Models;
+using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Diagnostics;
 using System.Text;
@@ -79,8 +80,11 @@ namespace csApp
         /// <summary>
         /// 关闭事项：存储 save
         /// </summary>
-        async Task 收尾()
-        { await Task.Yield(); }
+        Task 收尾()
+        {
+            Startup.serviceProvider.GetRequiredService<DORVOLIO.Services.GlobalValue>().appSetting.SaveSettingss();
+            return Task.CompletedTask;
+        }
         static isNet isN1, isN2, isN3;
         /// <summary>
         /// The network that the last successful probe chose; Cts cancels the probes still running,
