@@ -21,8 +21,8 @@ namespace csApp.Views
             {
                 if (e.Item != null)
                 {
-                    // Each row is an DORVOLIO.Models.ReportsMounth; its 日期 opens that day's report.
-                    await Navigation.PushAsync(new ReportDayPage(((DORVOLIO.Models.ReportsMounth)e.Item).日期));
+                    // Each row is a DORVOLIO.Models.ReportsMounthApp; its 日期 opens that day's report.
+                    await Navigation.PushAsync(new ReportDayPage(((DORVOLIO.Models.ReportsMounthApp)e.Item).日期));
                 }
             };
         }

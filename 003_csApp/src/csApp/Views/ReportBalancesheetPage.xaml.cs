@@ -19,12 +19,12 @@ namespace csApp.Views
         void 控件()
         {
             // A row tap drives navigation only and leaves the row selected; the cast assumes every
-            // item is a ReportsMounth, otherwise the lambda throws on 日期.
+            // item is a ReportsMounthApp, otherwise the lambda throws on 日期.
             listViewOrdersList.ItemTapped += async (s, e) =>
             {
                 if (e.Item != null)
                 {
-                    await Navigation.PushAsync(new ReportDayPage((e.Item as ReportsMounth).日期));
+                    await Navigation.PushAsync(new ReportDayPage((e.Item as ReportsMounthApp).日期));
                 }
             };
         }

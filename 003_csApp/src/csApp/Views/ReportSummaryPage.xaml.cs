@@ -25,9 +25,9 @@ namespace csApp.Views
             {
                 if (e.Item != null)
                 {
-                    // The cast assumes every list item is a ReportsMounth; its 日期 picks the day
+                    // The cast assumes every list item is a ReportsMounthApp; its 日期 picks the day
                     // report to open.
-                    await Navigation.PushAsync(new ReportDayPage(((ReportsMounth)e.Item).日期));
+                    await Navigation.PushAsync(new ReportDayPage(((ReportsMounthApp)e.Item).日期));
                 }
             };
         }

@@ -21,7 +21,7 @@ namespace csApp.Views
             if (item.e.Item != null)
             {
                 // Opens the daily report for the tapped row's date.
-                await Navigation.PushAsync(new ReportDayPage((item.e.Item as DORVOLIO.Models.ReportsMounth).日期));
+                await Navigation.PushAsync(new ReportDayPage((item.e.Item as DORVOLIO.Models.ReportsMounthApp).日期));
             }
         }
 
