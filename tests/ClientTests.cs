@@ -22,31 +22,32 @@ namespace Tests
             this.start = start;
             SynchronizationContext.SetSynchronizationContext(HeadlessPlatform.MainThread);
             HeadlessPlatform.MainThread.Errors.Clear();
-            start.LogIn();
+            if (!start.公共.用户权限.已登录)
+                start.LogIn();
         }
 
         public void Dispose() => SynchronizationContext.SetSynchronizationContext(before);
 
-        NavigationPage Open(MenuItemType id)
+        internal static NavigationPage Open(AppStart start, MenuItemType id)
         {
             var main = (MainPage)start.App.MainPage;
             main.NavigateFromMenu((int)id).Wait();
             return (NavigationPage)main.Detail;
         }
 
-        static T Top<T>(NavigationPage nav) where T : Page
+        internal static T Top<T>(NavigationPage nav) where T : Page
         {
             Assert.True(AppStart.Wait(() => nav.CurrentPage is T), "expected " + typeof(T).Name);
             return (T)nav.CurrentPage;
         }
 
-        static T Find<T>(Element e, Func<T, bool> match) where T : Element =>
+        internal static T Find<T>(Element e, Func<T, bool> match) where T : Element =>
             e is T t && match(t) ? t : ((IElementController)e).LogicalChildren.Select(c => Find(c, match)).FirstOrDefault(c => c != null);
 
-        static Entry Field(Page page, string placeholder) => Find<Entry>(page, e => e.Placeholder == placeholder);
+        internal static Entry Field(Page page, string placeholder) => Find<Entry>(page, e => e.Placeholder == placeholder);
 
         /// <summary>Searches the list for a client's name and taps the row found.</summary>
-        static void Tap(ClientsPage page, string name)
+        internal static void Tap(ClientsPage page, string name)
         {
             var vm = (ClientsViewModel)page.BindingContext;
             AppStart.Wait(() => !vm.IsRefreshing);
@@ -60,7 +61,7 @@ namespace Tests
         public void Clients_are_searched_added_edited_and_given_a_scanned_VIP_card()
         {
             start.Exec("INSERT INTO Customers (CompanyName, Phone) VALUES (@p0, '111')", "张记商行");
-            var nav = Open(MenuItemType.Clients);
+            var nav = Open(start, MenuItemType.Clients);
             var list = (ClientsPage)nav.RootPage;
             AppStart.Wait(() => !((ClientsViewModel)list.BindingContext).IsRefreshing);
             ((ClientsViewModel)list.BindingContext).新加按钮.Execute(null);
@@ -92,8 +93,8 @@ namespace Tests
         public void A_client_chosen_for_an_order_leaves_the_client_menu_working()
         {
             start.Exec("INSERT INTO Customers (CompanyName) VALUES (@p0); INSERT INTO Customers (CompanyName) VALUES (@p1)", "甲方", "乙方");
-            var clients = Open(MenuItemType.Clients);
-            var orders = Open(MenuItemType.Orders);
+            var clients = Open(start, MenuItemType.Clients);
+            var orders = Open(start, MenuItemType.Orders);
             ((IMenuItemController)orders.RootPage.ToolbarItems.Single(t => t.Text == " 新单 ")).Activate();
             var order = Top<OrderPage>(orders);
             var ovm = (OrderViewModel)order.BindingContext;
@@ -108,7 +109,7 @@ namespace Tests
 
             // The 客户 menu's list got no page from the order's list, still opens a tapped client,
             // and its 选择 leaves the open order's client as it is.
-            Assert.Same(clients, Open(MenuItemType.Clients));
+            Assert.Same(clients, Open(start, MenuItemType.Clients));
             Assert.Single(clients.Navigation.NavigationStack);
             Tap((ClientsPage)clients.RootPage, "乙方");
             ((ClientEntryViewModel)Top<ClientEntryPage>(clients).BindingContext).选择Command.Execute(null);
@@ -122,7 +123,7 @@ namespace Tests
         public void Suppliers_are_searched_shown_and_added()
         {
             start.Exec("INSERT INTO Suppliers (CompanyName, Phone) VALUES (@p0, '555'); INSERT INTO Suppliers (CompanyName) VALUES (@p1)", "东方供货", "西山贸易");
-            var nav = Open(MenuItemType.Suppliers);
+            var nav = Open(start, MenuItemType.Suppliers);
             var vm = (SuppliersViewModel)nav.RootPage.BindingContext;
             AppStart.Wait(() => !vm.IsRefreshing);
             vm.SearchText = "东方";

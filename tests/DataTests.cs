@@ -227,6 +227,7 @@ namespace Tests
             db.Exec("insert into Config (UserID, Password, EmployeName, PrinterIP) values (N'caja', N'1', N'Caja', @p0)", "127.0.0.1:" + printer.Port);
             Assert.True(DORVOLIO.Login.ChkLoginOneUser("caja", "1", db.ConnectionString));
             Order order = OrderWithLines();
+            OrdersOld.FinOrders(order.OrderID, false, true, "", "", 2, "", false); // totals it, as the app does after each line
 
             PrintTicket.print("", order.OrderID.ToString(), "");
             for (int i = 0; i < 100 && printer.Received == 0; i++) Thread.Sleep(50);

@@ -70,18 +70,16 @@ namespace DORVOLIO.vb
             if (!string.IsNullOrEmpty(InvoiceInfo)) 文字(InvoiceInfo);
             文字(单据.销售员);
             文字(new string('-', 32));
-            double 合计 = 0;
             foreach (DataRow R in dt.Rows)
             {
                 double 数量 = Convert.ToDouble(R["Quantity"]), 价格 = Convert.ToDouble(R["UnitPrice"]), 折扣 = Convert.ToDouble(R["Discount"]);
                 double 金额 = Math.Round(价格 * 数量 * (100 - 折扣) / 100, 2);
-                合计 += 金额;
                 文字(R["ProductName"].ToString());
                 文字(string.Format(CultureInfo.InvariantCulture, "  {0} x {1:0.00}{2} = {3:0.00}", 数量, 价格, 折扣 == 0 ? "" : " -" + 折扣 + "%", 金额));
             }
             文字(new string('-', 32));
             命令(0x1B, 0x21, 0x10);        // 倍高
-            文字(string.Format(CultureInfo.InvariantCulture, "合计: {0:0.00}", 合计));
+            文字(string.Format(CultureInfo.InvariantCulture, "合计: {0:0.00}", 单据.合计));
             命令(0x1B, 0x21, 0);
             命令(0x1B, 0x64, 4);           // ESC d 4 走纸
             命令(0x1D, 0x56, 0x42, 0);     // GS V 切纸

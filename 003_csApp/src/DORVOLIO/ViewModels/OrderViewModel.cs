@@ -243,7 +243,7 @@ namespace DORVOLIO.ViewModels
             Items[ID].数量 = quantity;
 
             await 全局Pos.销售商品下单Async(New_OrderID.ToString(), quantity, SQL_BarCode, SQL_UnitPrice, "");
-            await 全局Pos.销售单据结账(New_OrderID);
+            await 全局Pos.销售单据结账(New_OrderID, false);
 
             刷新单据合计();
             Order tmp_Fin = await 全局Pos.销售单据合计(New_OrderID.ToString(), ContextOrder);

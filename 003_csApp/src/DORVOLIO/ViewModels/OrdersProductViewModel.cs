@@ -111,6 +111,8 @@ namespace DORVOLIO.ViewModels
                 if (tstr.Equals("自定价格"))
                 {
                     tstr = await Application.Current.MainPage.DisplayPromptAsync("自定价格", null, "OK", "Cancel", OneItem.价格.ToString("N2"), -1, Keyboard.Numeric);
+                    // 保存 uses the typed price, also when the early return below keeps it.
+                    selectedPrice = tstr;
                 }
 
                 string SQL_BarCode = OneItem.条码?.Replace("'", "''");
@@ -186,7 +188,7 @@ namespace DORVOLIO.ViewModels
             string SQL_BarCode = OneItem.条码;
             await 全局Pos.销售商品下单Async(OneItem.OrderID.ToString(), quantity, SQL_BarCode, SQL_UnitPrice,Discount);
 
-            await 全局Pos.销售单据结账(OneItem.OrderID);
+            await 全局Pos.销售单据结账(OneItem.OrderID, false);
             MessagingCenter.Send(this, MsgType.Refresh.ToString());
             await Navigation.PopAsync();
         }
