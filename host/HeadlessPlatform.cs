@@ -67,7 +67,7 @@ namespace Host
 
         /// <summary>
         /// Marks the app's pages, now and later, as shown on the platform, so that their dialogs
-        /// are sent.
+        /// are sent, and makes them appear and disappear as the renderer does.
         /// </summary>
         public static void Attach(Application app)
         {
@@ -82,6 +82,22 @@ namespace Host
                     nav.PopRequested -= Animate;
                     nav.PopRequested += Animate;
                 }
+                if (e is NavigationPage shown)
+                {
+                    shown.Pushed -= Turned;
+                    shown.Pushed += Turned;
+                    shown.Popped -= Turned;
+                    shown.Popped += Turned;
+                    shown.PoppedToRoot -= Turned;
+                    shown.PoppedToRoot += Turned;
+                }
+                if (e is MasterDetailPage main)
+                {
+                    main.PropertyChanging -= DetailChanging;
+                    main.PropertyChanging += DetailChanging;
+                    main.PropertyChanged -= DetailChanged;
+                    main.PropertyChanged += DetailChanged;
+                }
                 foreach (var child in ((IElementController)e).LogicalChildren)
                     Enable(child);
             }
@@ -93,6 +109,28 @@ namespace Host
         /// <summary>A push or pop ends on a later turn, as when the renderer's animation is over.</summary>
         static void Animate(object sender, NavigationRequestedEventArgs args) =>
             args.Task = Task.Delay(50).ContinueWith(_ => true);
+
+        /// <summary>A push or pop is over: the pages hidden disappear, the page shown appears.</summary>
+        static void Turned(object sender, NavigationEventArgs e)
+        {
+            var nav = (NavigationPage)sender;
+            foreach (var page in (e as PoppedToRootEventArgs)?.PoppedPages ?? nav.Pages.Append(e.Page))
+                if (page != nav.CurrentPage)
+                    page.SendDisappearing();
+            nav.CurrentPage.SendAppearing();
+        }
+
+        static void DetailChanging(object sender, Xamarin.Forms.PropertyChangingEventArgs e)
+        {
+            if (e.PropertyName == nameof(MasterDetailPage.Detail))
+                ((MasterDetailPage)sender).Detail?.SendDisappearing();
+        }
+
+        static void DetailChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(MasterDetailPage.Detail))
+                ((MasterDetailPage)sender).Detail?.SendAppearing();
+        }
 
         public bool IsInvokeRequired => false;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;

@@ -53,6 +53,7 @@ namespace Tests
             App = new csApp.App();
             HeadlessPlatform.Attach(App);
             App.SendStart();
+            App.MainPage.SendAppearing();
             公共 = csApp.Startup.serviceProvider.GetRequiredService<GlobalValue>();
             Wait(() => 公共.类别list != null, 10000);
         }

@@ -137,7 +137,6 @@ namespace Tests
             vm.SearchText = "";
             ((IMenuItemController)nav.RootPage.ToolbarItems[0]).Activate();
             entry = Top<SupplierEntryPage>(nav);
-            ((IPageController)entry).SendAppearing(); // as Android's renderer does; the headless platform doesn't
             Field(entry, "客户名称").Text = "南湖商社";
             var save = entry.ToolbarItems.Single(t => t.Text != "扫码");
             Assert.True(AppStart.Wait(() => save.Text == "保存并返回"));

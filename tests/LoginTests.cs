@@ -20,8 +20,6 @@ namespace Tests
         readonly AppStart start;
         readonly SynchronizationContext before = SynchronizationContext.Current;
 
-        Page shown;
-
         public LoginTests(AppStart start)
         {
             this.start = start;
@@ -30,28 +28,15 @@ namespace Tests
             start.公共.用户权限.已登录 = false;
             start.LogIn();
             start.Exec("INSERT INTO Config (UserID, Password, EmployeName, Sale_Product_Customer) SELECT 's2', '2', 'S2', 1 WHERE NOT EXISTS (SELECT 1 FROM Config WHERE UserID = 's2')");
-            Nav.Pushed += Turned;
-            Nav.Popped += Turned;
-            Nav.PoppedToRoot += Turned;
-            (shown = Nav.CurrentPage).SendAppearing();
-        }
-
-        /// <summary>The renderer's part, which the headless platform lacks: the page shown appears, the one hidden disappears.</summary>
-        void Turned(object sender, NavigationEventArgs e)
-        {
-            shown.SendDisappearing();
-            (shown = Nav.CurrentPage).SendAppearing();
+            Nav.CurrentPage.SendAppearing();
         }
 
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("STANDIN_NFC", null);
             Nav.PopToRootAsync();
-            AppStart.Wait(() => shown is HomePage);
-            shown.SendDisappearing();
-            Nav.Pushed -= Turned;
-            Nav.Popped -= Turned;
-            Nav.PoppedToRoot -= Turned;
+            AppStart.Wait(() => Nav.CurrentPage is HomePage);
+            Nav.CurrentPage.SendDisappearing();
             SynchronizationContext.SetSynchronizationContext(before);
         }
 
@@ -63,8 +48,8 @@ namespace Tests
 
         T Shown<T>() where T : Page
         {
-            Assert.True(AppStart.Wait(() => shown is T), typeof(T).Name + " not shown");
-            return (T)shown;
+            Assert.True(AppStart.Wait(() => Nav.CurrentPage is T), typeof(T).Name + " not shown");
+            return (T)Nav.CurrentPage;
         }
 
         /// <summary>The home page's user button opens the profile page.</summary>
@@ -143,8 +128,8 @@ namespace Tests
                 HeadlessPlatform.Answers.Enqueue("确定");
                 Nav.PopAsync(); // back on the home page, which reads the card
                 var old = page;
-                Assert.True(AppStart.Wait(() => shown is UserProfilePage p && p != old));
-                page = (UserProfilePage)shown;
+                Assert.True(AppStart.Wait(() => Nav.CurrentPage is UserProfilePage p && p != old));
+                page = (UserProfilePage)Nav.CurrentPage;
                 Assert.True(AppStart.Wait(() => start.公共.用户权限.EmployeName == card.Split(':')[1].ToUpper()));
             }
             Assert.Equal("主页 查询 商品 销售 客户 注销 设置 关于", Menu);
@@ -170,7 +155,7 @@ namespace Tests
             foreach (var button in buttons)
             {
                 button.SendClicked();
-                Assert.True(AppStart.Wait(() => shown.GetType() == (Type)button.CommandParameter), button.Text);
+                Assert.True(AppStart.Wait(() => Nav.CurrentPage.GetType() == (Type)button.CommandParameter), button.Text);
                 Back();
             }
 
