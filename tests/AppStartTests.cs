@@ -86,6 +86,17 @@ namespace Tests
             Wait(() => 公共.用户权限.已登录);
         }
 
+        /// <summary>Runs the test on the main thread's context; nothing an async handler throws may be lost.</summary>
+        public static void OnMainThread(Action test)
+        {
+            var before = SynchronizationContext.Current;
+            HeadlessPlatform.MainThread.Errors.Clear();
+            SynchronizationContext.SetSynchronizationContext(HeadlessPlatform.MainThread);
+            try { test(); }
+            finally { SynchronizationContext.SetSynchronizationContext(before); }
+            Assert.Empty(HeadlessPlatform.MainThread.Errors);
+        }
+
         /// <summary>Waits until done holds, or ms have passed; returns done().</summary>
         public static bool Wait(Func<bool> done, int ms = 5000)
         {

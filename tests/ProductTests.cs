@@ -34,17 +34,6 @@ namespace Tests
             start.Exec("INSERT INTO Products (BarCode, UserCode, ProductName, UnitPrice, CategoryID) VALUES ('6902002', 'C02', '可乐', 2.5, 1)");
         }
 
-        /// <summary>Runs the test on the main thread's context; nothing an async handler throws may be lost.</summary>
-        static void OnMainThread(Action test)
-        {
-            var before = SynchronizationContext.Current;
-            HeadlessPlatform.MainThread.Errors.Clear();
-            SynchronizationContext.SetSynchronizationContext(HeadlessPlatform.MainThread);
-            try { test(); }
-            finally { SynchronizationContext.SetSynchronizationContext(before); }
-            Assert.Empty(HeadlessPlatform.MainThread.Errors);
-        }
-
         NavigationPage Nav => (NavigationPage)((MainPage)start.App.MainPage).Detail;
 
         /// <summary>Opens the menu entry's page, back at its root.</summary>
@@ -79,7 +68,7 @@ namespace Tests
             start.Query("SELECT ProductName, UserCode, UnitPrice, CategoryID, UnitsInStock FROM Products WHERE BarCode = @p0", code).Rows.Cast<DataRow>().Single();
 
         [Fact]
-        public void Public_search_finds_the_text_and_adds_a_page_as_the_list_reaches_its_end() => OnMainThread(() =>
+        public void Public_search_finds_the_text_and_adds_a_page_as_the_list_reaches_its_end() => AppStart.OnMainThread(() =>
         {
             var page = Menu<ProductsPublicPage>("查询");
             var data = (ProductsDataService)page.BindingContext;
@@ -96,7 +85,7 @@ namespace Tests
         });
 
         [Fact]
-        public void Products_page_narrows_the_text_by_category_and_searches_a_scanned_code() => OnMainThread(() =>
+        public void Products_page_narrows_the_text_by_category_and_searches_a_scanned_code() => AppStart.OnMainThread(() =>
         {
             var vm = (ProductsViewModel)Menu<ProductsPage>("商品").BindingContext;
             Assert.True(AppStart.Wait(() => !vm.IsRefreshing));
@@ -118,7 +107,7 @@ namespace Tests
         });
 
         [Fact]
-        public void A_new_product_and_an_edit_are_saved() => OnMainThread(() =>
+        public void A_new_product_and_an_edit_are_saved() => AppStart.OnMainThread(() =>
         {
             var vm = (ProductsViewModel)Menu<ProductsPage>("商品").BindingContext;
             vm.新加按钮.Execute(null);
@@ -142,7 +131,7 @@ namespace Tests
         });
 
         [Fact]
-        public void A_photo_taken_is_kept_in_the_product_folder_and_the_dropbox_folder() => OnMainThread(() =>
+        public void A_photo_taken_is_kept_in_the_product_folder_and_the_dropbox_folder() => AppStart.OnMainThread(() =>
         {
             var page = Edit("6902002");
             var photo = Path.Combine(start.Dir, "camera.jpg");
@@ -161,7 +150,7 @@ namespace Tests
         });
 
         [Fact]
-        public void A_stock_count_sets_the_stock_through_a_closed_purchase_and_a_non_number_is_refused() => OnMainThread(() =>
+        public void A_stock_count_sets_the_stock_through_a_closed_purchase_and_a_non_number_is_refused() => AppStart.OnMainThread(() =>
         {
             var alerts = new List<string>();
             MessagingCenter.Subscribe<Page, AlertArguments>(alerts, "Xamarin.SendAlert", (p, a) => { lock (alerts) alerts.Add(a.Message); });

@@ -35,17 +35,6 @@ namespace Tests
                 start.Exec("INSERT INTO Orders (Status, OrderDate, SubTotal, Receivd, Cash, VISA, Bank, PayOthers) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", o);
         }
 
-        /// <summary>Runs the test on the main thread's context; nothing an async handler throws may be lost.</summary>
-        static void OnMainThread(Action test)
-        {
-            var before = SynchronizationContext.Current;
-            HeadlessPlatform.MainThread.Errors.Clear();
-            SynchronizationContext.SetSynchronizationContext(HeadlessPlatform.MainThread);
-            try { test(); }
-            finally { SynchronizationContext.SetSynchronizationContext(before); }
-            Assert.Empty(HeadlessPlatform.MainThread.Errors);
-        }
-
         NavigationPage Nav => (NavigationPage)((MainPage)start.App.MainPage).Detail;
 
         /// <summary>Opens 报表 from the menu and presses the report's button on ReportSelectPage.</summary>
@@ -80,7 +69,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Day_report_lists_the_settled_orders_of_a_date_range_with_the_footer_totals() => OnMainThread(() =>
+        public void Day_report_lists_the_settled_orders_of_a_date_range_with_the_footer_totals() => AppStart.OnMainThread(() =>
         {
             var vm = (ReportDayViewModel)Open<ReportDayPage>("日报表").BindingContext;
             Search(vm, () =>
@@ -95,7 +84,7 @@ namespace Tests
         });
 
         [Fact]
-        public void Day_report_row_opens_the_order() => OnMainThread(() =>
+        public void Day_report_row_opens_the_order() => AppStart.OnMainThread(() =>
         {
             var page = Open<ReportDayPage>("日报表");
             var vm = (ReportDayViewModel)page.BindingContext;
@@ -109,7 +98,7 @@ namespace Tests
         });
 
         [Fact]
-        public void Month_report_gives_a_row_a_day_with_the_payment_methods_and_a_row_opens_the_day() => OnMainThread(() =>
+        public void Month_report_gives_a_row_a_day_with_the_payment_methods_and_a_row_opens_the_day() => AppStart.OnMainThread(() =>
         {
             var page = Open<ReportMounthPage>("月报表");
             var vm = (ReportMounthViewModel)page.BindingContext;
@@ -130,7 +119,7 @@ namespace Tests
         });
 
         [Fact]
-        public void Year_report_gives_a_row_a_month_and_a_row_opens_the_month() => OnMainThread(() =>
+        public void Year_report_gives_a_row_a_month_and_a_row_opens_the_month() => AppStart.OnMainThread(() =>
         {
             var page = Open<ReportYearPage>("年报表");
             var vm = (ReportYearViewModel)page.BindingContext;
@@ -146,7 +135,7 @@ namespace Tests
         });
 
         [Fact]
-        public void A_row_on_each_page_of_the_month_view_model_opens_that_day() => OnMainThread(() =>
+        public void A_row_on_each_page_of_the_month_view_model_opens_that_day() => AppStart.OnMainThread(() =>
         {
             foreach (var button in new[] { "欠款表", "资产负债表", "销售总表", "销售排行", "代金券" })
             {
