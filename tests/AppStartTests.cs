@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
@@ -84,6 +85,29 @@ namespace Tests
             公共.appSetting.DSPassword = password;
             new UserEntryViewModel(null, null).登录Command.Execute(null);
             Wait(() => 公共.用户权限.已登录);
+        }
+
+        public NavigationPage Nav => (NavigationPage)((MainPage)App.MainPage).Detail;
+
+        /// <summary>The element and all below it, parents first.</summary>
+        public static IEnumerable<Element> All(Element e) => ((IElementController)e).LogicalChildren.SelectMany(All).Prepend(e);
+
+        /// <summary>Waits for a page of type T on top of the stack.</summary>
+        public static T Top<T>(NavigationPage nav) where T : Page
+        {
+            Assert.True(Wait(() => nav.CurrentPage is T), "expected " + typeof(T).Name);
+            return (T)nav.CurrentPage;
+        }
+
+        /// <summary>Taps the menu entry once it is there, and gives its page back at its root.</summary>
+        public T Menu<T>(string title) where T : Page
+        {
+            var menu = ((MainPage)App.MainPage).Master.FindByName<ListView>("ListViewMenu");
+            Assert.True(Wait(() => menu.ItemsSource.Cast<HomeMenuItem>().Any(i => i.Title == title)));
+            menu.NotifyRowTapped(menu.ItemsSource.Cast<HomeMenuItem>().ToList().FindIndex(i => i.Title == title), null);
+            Assert.True(Wait(() => Nav.RootPage is T));
+            Nav.PopToRootAsync();
+            return Top<T>(Nav);
         }
 
         /// <summary>Runs the test on the main thread's context; nothing an async handler throws may be lost.</summary>

@@ -7,6 +7,7 @@ using DORVOLIO.ViewModels;
 using Host;
 using Xamarin.Forms;
 using Xunit;
+using static Tests.AppStart;
 
 namespace Tests
 {
@@ -35,14 +36,8 @@ namespace Tests
             return (NavigationPage)main.Detail;
         }
 
-        internal static T Top<T>(NavigationPage nav) where T : Page
-        {
-            Assert.True(AppStart.Wait(() => nav.CurrentPage is T), "expected " + typeof(T).Name);
-            return (T)nav.CurrentPage;
-        }
-
         internal static T Find<T>(Element e, Func<T, bool> match) where T : Element =>
-            e is T t && match(t) ? t : ((IElementController)e).LogicalChildren.Select(c => Find(c, match)).FirstOrDefault(c => c != null);
+            AppStart.All(e).OfType<T>().FirstOrDefault(match);
 
         internal static Entry Field(Page page, string placeholder) => Find<Entry>(page, e => e.Placeholder == placeholder);
 

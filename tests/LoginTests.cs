@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -9,6 +8,7 @@ using DORVOLIO.ViewModels;
 using Host;
 using Xamarin.Forms;
 using Xunit;
+using static Tests.AppStart;
 
 namespace Tests
 {
@@ -40,23 +40,16 @@ namespace Tests
             SynchronizationContext.SetSynchronizationContext(before);
         }
 
-        NavigationPage Nav => (NavigationPage)((MainPage)start.App.MainPage).Detail;
+        NavigationPage Nav => start.Nav;
         HomeViewModel Home => (HomeViewModel)Nav.RootPage.BindingContext;
         string Menu => string.Join(" ", ((MainPage)start.App.MainPage).Master.FindByName<ListView>("ListViewMenu").ItemsSource.Cast<HomeMenuItem>().Select(i => i.Title));
-        static IEnumerable<Element> All(Element e) => ((IElementController)e).LogicalChildren.SelectMany(All).Prepend(e);
         static Button Button(Page page, string text) => All(page).OfType<Button>().First(b => b.Text == text);
-
-        T Shown<T>() where T : Page
-        {
-            Assert.True(AppStart.Wait(() => Nav.CurrentPage is T), typeof(T).Name + " not shown");
-            return (T)Nav.CurrentPage;
-        }
 
         /// <summary>The home page's user button opens the profile page.</summary>
         UserProfilePage Profile()
         {
             Button(Nav.RootPage, Home.BtnUserText).SendClicked();
-            return Shown<UserProfilePage>();
+            return Top<UserProfilePage>(Nav);
         }
 
         void LogInAs(UserProfilePage page, string user, string password)
@@ -71,7 +64,7 @@ namespace Tests
         void Back()
         {
             Nav.PopAsync();
-            Shown<HomePage>();
+            Top<HomePage>(Nav);
         }
 
         [Fact]

@@ -34,24 +34,12 @@ namespace Tests
             start.Exec("INSERT INTO Products (BarCode, UserCode, ProductName, UnitPrice, CategoryID) VALUES ('6902002', 'C02', '可乐', 2.5, 1)");
         }
 
-        NavigationPage Nav => (NavigationPage)((MainPage)start.App.MainPage).Detail;
-
-        /// <summary>Opens the menu entry's page, back at its root.</summary>
-        T Menu<T>(string title) where T : Page
-        {
-            var menu = ((MainPage)start.App.MainPage).Master.FindByName<ListView>("ListViewMenu");
-            Assert.True(AppStart.Wait(() => menu.ItemsSource.Cast<HomeMenuItem>().Any(i => i.Title == title)));
-            menu.NotifyRowTapped(menu.ItemsSource.Cast<HomeMenuItem>().ToList().FindIndex(i => i.Title == title), null);
-            Assert.True(AppStart.Wait(() => Nav.RootPage is T));
-            Nav.PopToRootAsync();
-            Assert.True(AppStart.Wait(() => Nav.CurrentPage is T));
-            return (T)Nav.CurrentPage;
-        }
+        NavigationPage Nav => start.Nav;
 
         /// <summary>On 商品, searches the code in all categories and taps its row.</summary>
         ProductEntryPage Edit(string code)
         {
-            var vm = (ProductsViewModel)Menu<ProductsPage>("商品").BindingContext;
+            var vm = (ProductsViewModel)start.Menu<ProductsPage>("商品").BindingContext;
             Assert.True(AppStart.Wait(() => !vm.IsRefreshing));
             vm.SearchText = code;
             vm.PickerCategorySelectedIndex = 2; // 全部类别
@@ -70,7 +58,7 @@ namespace Tests
         [Fact]
         public void Public_search_finds_the_text_and_adds_a_page_as_the_list_reaches_its_end() => AppStart.OnMainThread(() =>
         {
-            var page = Menu<ProductsPublicPage>("查询");
+            var page = start.Menu<ProductsPublicPage>("查询");
             var data = (ProductsDataService)page.BindingContext;
             Assert.True(AppStart.Wait(() => !data.IsBusy));
             data.SearchText = "茶";
@@ -87,7 +75,7 @@ namespace Tests
         [Fact]
         public void Products_page_narrows_the_text_by_category_and_searches_a_scanned_code() => AppStart.OnMainThread(() =>
         {
-            var vm = (ProductsViewModel)Menu<ProductsPage>("商品").BindingContext;
+            var vm = (ProductsViewModel)start.Menu<ProductsPage>("商品").BindingContext;
             Assert.True(AppStart.Wait(() => !vm.IsRefreshing));
             vm.SearchText = "茶";
             vm.搜索Command.Execute(null);
@@ -109,7 +97,7 @@ namespace Tests
         [Fact]
         public void A_new_product_and_an_edit_are_saved() => AppStart.OnMainThread(() =>
         {
-            var vm = (ProductsViewModel)Menu<ProductsPage>("商品").BindingContext;
+            var vm = (ProductsViewModel)start.Menu<ProductsPage>("商品").BindingContext;
             vm.新加按钮.Execute(null);
             Assert.True(AppStart.Wait(() => Nav.CurrentPage is ProductEntryPage));
             var page = (ProductEntryPage)Nav.CurrentPage;

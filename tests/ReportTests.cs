@@ -35,17 +35,12 @@ namespace Tests
                 start.Exec("INSERT INTO Orders (Status, OrderDate, SubTotal, Receivd, Cash, VISA, Bank, PayOthers) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", o);
         }
 
-        NavigationPage Nav => (NavigationPage)((MainPage)start.App.MainPage).Detail;
+        NavigationPage Nav => start.Nav;
 
         /// <summary>Opens 报表 from the menu and presses the report's button on ReportSelectPage.</summary>
         T Open<T>(string button) where T : Page
         {
-            var menu = ((MainPage)start.App.MainPage).Master.FindByName<ListView>("ListViewMenu");
-            Assert.True(AppStart.Wait(() => menu.ItemsSource.Cast<HomeMenuItem>().Any(i => i.Title == "报表")));
-            menu.NotifyRowTapped(menu.ItemsSource.Cast<HomeMenuItem>().ToList().FindIndex(i => i.Title == "报表"), null);
-            Assert.True(AppStart.Wait(() => Nav.RootPage is ReportSelectPage));
-            Nav.PopToRootAsync();
-            Assert.True(AppStart.Wait(() => Nav.CurrentPage is ReportSelectPage));
+            start.Menu<ReportSelectPage>("报表");
             var buttons = ((StackLayout)((ScrollView)((ContentPage)Nav.CurrentPage).Content).Content).Children.OfType<Button>();
             ((IButtonController)buttons.Single(b => b.Text == button)).SendClicked();
             Assert.True(AppStart.Wait(() => Nav.CurrentPage is T && !(Nav.CurrentPage is ReportSelectPage)));

@@ -11,6 +11,7 @@ using DORVOLIO.ViewModels;
 using Host;
 using Xamarin.Forms;
 using Xunit;
+using static Tests.AppStart;
 using static Tests.ClientTests;
 
 namespace Tests

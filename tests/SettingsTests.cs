@@ -10,6 +10,7 @@ using DORVOLIO.ViewModels;
 using Host;
 using Xamarin.Forms;
 using Xunit;
+using static Tests.AppStart;
 
 namespace Tests
 {
@@ -38,29 +39,13 @@ namespace Tests
             SynchronizationContext.SetSynchronizationContext(before);
         }
 
-        MainPage Main => (MainPage)start.App.MainPage;
-        NavigationPage Nav => (NavigationPage)Main.Detail;
+        NavigationPage Nav => start.Nav;
         string Ini => Path.Combine(start.公共.FolderPath, "config.ini");
-        static IEnumerable<Element> All(Element e) => ((IElementController)e).LogicalChildren.SelectMany(All).Prepend(e);
         static IEnumerable<Cell> Cells(Page page) => All(page).OfType<TableView>().SelectMany(t => t.Root).SelectMany(s => s);
         static Button Button(Page page, string text) =>
             All(page).Concat(Cells(page).OfType<ViewCell>().Select(c => c.View)).OfType<Button>().First(b => b.Text == text);
         static void Tap(Page page, string text) =>
             ((ITableViewController)All(page).OfType<TableView>().First()).Model.RowSelected(Cells(page).OfType<TextCell>().First(c => c.Text == text));
-
-        T Shown<T>() where T : Page
-        {
-            Assert.True(AppStart.Wait(() => Nav.CurrentPage is T), typeof(T).Name + " not shown");
-            return (T)Nav.CurrentPage;
-        }
-
-        /// <summary>Taps the menu entry and waits for its page.</summary>
-        T Menu<T>(string title) where T : Page
-        {
-            var list = Main.Master.FindByName<ListView>("ListViewMenu");
-            list.NotifyRowTapped(list.ItemsSource.Cast<HomeMenuItem>().ToList().FindIndex(i => i.Title == title), null);
-            return Shown<T>();
-        }
 
         /// <summary>What the device prints while act runs, until done holds.</summary>
         static string Printed(Action act, Func<string, bool> done)
@@ -80,7 +65,7 @@ namespace Tests
         [Fact]
         public void Config_page_shows_a_scanned_COREID_and_tests_the_connection()
         {
-            var page = Menu<ConfigPage>("设置");
+            var page = start.Menu<ConfigPage>("设置");
             var cell = Cells(page).OfType<TextCell>().First(c => c.Text.StartsWith("COREID"));
             Environment.SetEnvironmentVariable("STANDIN_SCAN", "apptest");
             page.ToolbarItems.First(t => t.Text == "扫码").Command.Execute(null);
@@ -92,7 +77,7 @@ namespace Tests
         [Fact]
         public void Config_page_syncs_the_photo_cache_both_ways()
         {
-            var page = Menu<ConfigPage>("设置");
+            var page = start.Menu<ConfigPage>("设置");
             var dsid = start.公共.appSetting.DSID.ToLower();
             var local = Path.Combine(start.公共.FolderPath, dsid, "Client");
             var cloud = Path.Combine(start.Dir, "dropbox", "APP", dsid, "Client");
@@ -115,18 +100,18 @@ namespace Tests
                 con.Open();
                 cmd.ExecuteNonQuery();
             }
-            Tap(Menu<ConfigPage>("设置"), "连接设置");
-            var adv = Shown<ConfigAdvPage>();
+            Tap(start.Menu<ConfigPage>("设置"), "连接设置");
+            var adv = Top<ConfigAdvPage>(Nav);
             var spares = All(adv).OfType<ListView>().First();
             var spare = (TextCell)spares.TemplatedItems[0];
             spares.NotifyRowTapped(0, null);
-            var page = Shown<ConfigAdvCoreIDPage>();
+            var page = Top<ConfigAdvCoreIDPage>(Nav);
             Cells(page).OfType<EntryCell>().First(c => c.Label.StartsWith("COREID1")).Text = "other";
             Button(page, "连接").SendClicked();
             Assert.True(AppStart.Wait(() => Button(page, "设为默认").IsEnabled));
             Button(page, "设为默认").SendClicked();
 
-            Shown<ConfigAdvPage>();
+            Top<ConfigAdvPage>(Nav);
             Assert.True(AppStart.Wait(() => start.公共.类别list?.First() == "其他"));
             Assert.Equal(new[] { "other", "other" }, Cells(adv).OfType<EntryCell>().Where(c => c.Label.StartsWith("COREID") || c.Label.StartsWith("DSID")).Select(c => c.Text));
             Assert.Equal("other", spare.Detail);
@@ -138,7 +123,7 @@ namespace Tests
         [Fact]
         public void Switched_settings_are_kept_when_the_app_sleeps()
         {
-            var page = Menu<ConfigPage>("设置");
+            var page = start.Menu<ConfigPage>("设置");
             Cells(page).OfType<SwitchCell>().First(c => c.Text == "自动登录").On = true;
             start.App.SendSleep();
             Assert.Contains("Autologin=true", File.ReadAllLines(Ini));
@@ -147,8 +132,8 @@ namespace Tests
         [Fact]
         public void Check_permission_page_speaks_to_the_end()
         {
-            Tap(Menu<ConfigPage>("设置"), "检查权限");
-            var page = Shown<CheckPermissionPage>();
+            Tap(start.Menu<ConfigPage>("设置"), "检查权限");
+            var page = Top<CheckPermissionPage>(Nav);
             var vm = (CheckPermissionViewModel)page.BindingContext;
             // Both runs, one after another and all at once, say each phrase.
             var said = Printed(() => Button(page, "文本到语音转换").SendClicked(), s => !vm.IsBusy2 && s.Split("say: Hello World 3").Length == 3);
@@ -160,7 +145,7 @@ namespace Tests
         [Fact]
         public void About_page_opens_its_address()
         {
-            var page = Menu<AboutPage>("关于");
+            var page = start.Menu<AboutPage>("关于");
             var printed = Printed(() => Button(page, "了解更多").SendClicked(), s => s.Contains("open "));
             Assert.Contains("open https://www.vendor.example/ in the browser", printed);
         }
