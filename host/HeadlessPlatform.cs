@@ -1,7 +1,8 @@
 // Stand-in for the Android host's platform (Xamarin.Forms.Platform.Android), which can't run here:
 // it reports RuntimePlatform "Android", runs main-thread work inline (under MainThread, the
-// synchronization context that the thread starting the app gets) and timers on the thread pool,
-// finishes a navigation push or pop on a later turn as a renderer's animation does, keeps the
+// synchronization context that the thread starting the app gets; what is posted while Start builds
+// an app waits until it is built) and timers on the thread pool, finishes a navigation push or pop
+// on a later turn as a renderer's animation does, makes pages appear as the renderer shows them, keeps the
 // isolated store (image cache) in a folder under the temp folder, measures nothing, and answers the
 // page dialogs (DisplayAlert, DisplayActionSheet, DisplayPromptAsync) from Answers, printing each.
 // With Answers empty, an alert is accepted and a sheet or prompt is cancelled. The host example and
@@ -66,6 +67,31 @@ namespace Host
         }
 
         /// <summary>
+        /// Starts an app as the Android host does: built on the main thread, whose posted work waits
+        /// until the app is built and its pages are on the platform, then it starts and its main page appears.
+        /// </summary>
+        public static T Start<T>(Func<T> create) where T : Application
+        {
+            var before = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(MainThread);
+            try
+            {
+                T app;
+                MainThread.Hold();
+                try
+                {
+                    app = create();
+                    Attach(app);
+                }
+                finally { MainThread.Release(); }
+                app.SendStart();
+                app.MainPage.SendAppearing();
+                return app;
+            }
+            finally { SynchronizationContext.SetSynchronizationContext(before); }
+        }
+
+        /// <summary>
         /// Marks the app's pages, now and later, as shown on the platform, so that their dialogs
         /// are sent, and makes them appear and disappear as the renderer does.
         /// </summary>
@@ -97,6 +123,8 @@ namespace Host
                     main.PropertyChanging += DetailChanging;
                     main.PropertyChanged -= DetailChanged;
                     main.PropertyChanged += DetailChanged;
+                    main.Appearing -= DetailAppearing;
+                    main.Appearing += DetailAppearing;
                 }
                 foreach (var child in ((IElementController)e).LogicalChildren)
                     Enable(child);
@@ -126,6 +154,9 @@ namespace Host
                 ((MasterDetailPage)sender).Detail?.SendDisappearing();
         }
 
+        /// <summary>The main page appears: so does its detail, which Xamarin.Forms doesn't pass it on to.</summary>
+        static void DetailAppearing(object sender, EventArgs e) => ((MasterDetailPage)sender).Detail?.SendAppearing();
+
         static void DetailChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(MasterDetailPage.Detail))
@@ -136,7 +167,7 @@ namespace Host
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
         public string RuntimePlatform => Device.Android;
 
-        public void BeginInvokeOnMainThread(Action action) => MainThread.Send(_ => action(), null);
+        public void BeginInvokeOnMainThread(Action action) => MainThread.Post(_ => action(), null);
 
         public Ticker CreateTicker() => new HeadlessTicker();
 
@@ -196,20 +227,58 @@ namespace Host
         }
 
         /// <summary>
-        /// Runs what is posted at once, on the poster's thread, as the main thread. An exception that
+        /// Runs what is posted at once, on the poster's thread, as the main thread; while an app is
+        /// being built, it waits in a queue and runs, in order, once the app is built. An exception that
         /// an async void handler throws is printed and kept in Errors, where Android would stop the app.
         /// </summary>
         public class MainThreadContext : SynchronizationContext
         {
             public readonly List<Exception> Errors = new List<Exception>();
+            readonly object gate = new object();
+            Queue<(SendOrPostCallback, object)> held;
 
             public override void Post(SendOrPostCallback d, object state)
+            {
+                lock (gate)
+                    if (held != null)
+                    {
+                        held.Enqueue((d, state));
+                        return;
+                    }
+                Run(d, state);
+            }
+
+            void Run(SendOrPostCallback d, object state)
             {
                 try { Send(d, state); }
                 catch (Exception e)
                 {
                     Console.WriteLine("[main thread] " + e);
                     lock (Errors) Errors.Add(e);
+                }
+            }
+
+            internal void Hold()
+            {
+                lock (gate) held = new Queue<(SendOrPostCallback, object)>();
+            }
+
+            /// <summary>Runs what waited, and what is posted meanwhile, in order; then posts run at once again.</summary>
+            internal void Release()
+            {
+                while (true)
+                {
+                    (SendOrPostCallback d, object state) next;
+                    lock (gate)
+                    {
+                        if (held.Count == 0)
+                        {
+                            held = null;
+                            return;
+                        }
+                        next = held.Dequeue();
+                    }
+                    Run(next.d, next.state);
                 }
             }
 

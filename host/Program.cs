@@ -35,10 +35,7 @@ namespace Host
             prefs.Set("IP", "127.0.0.1");
             prefs.Set("PORT", server.Port.ToString());
 
-            var app = new csApp.App();
-            HeadlessPlatform.Attach(app);
-            app.SendStart();
-            app.MainPage.SendAppearing();
+            var app = HeadlessPlatform.Start(() => new csApp.App());
 
             var 公共 = csApp.Startup.serviceProvider.GetRequiredService<GlobalValue>();
             for (int i = 0; i < 300 && 公共.类别list == null; i++)

@@ -42,22 +42,23 @@ namespace Tests
             Environment.SetEnvironmentVariable("STANDIN_PREFS", Path.Combine(Dir, "prefs"));
             Environment.SetEnvironmentVariable("STANDIN_DROPBOX", Path.Combine(Dir, "dropbox"));
             Directory.CreateDirectory(Path.Combine(Dir, "Documents", "Photo"));
-            File.WriteAllLines(Path.Combine(Dir, "Documents", "Photo", "config.ini"), new[]
-            {
-                "VER=1", "DSID=apptest", "DSUser=t9", "DSPassword=0", "COREID=",
-                "IsLocalDB=true", "IP=127.0.0.1", "PORT=" + server.Port,
-            });
+            Settings();
 
             HeadlessPlatform.Init();
             Assembly.Load("csApp.Droid");
             csApp.App.类别表 = null; // static: as in a fresh process, not the last test class's app
-            App = new csApp.App();
-            HeadlessPlatform.Attach(App);
-            App.SendStart();
-            App.MainPage.SendAppearing();
+            App = HeadlessPlatform.Start(() => new csApp.App());
             公共 = csApp.Startup.serviceProvider.GetRequiredService<GlobalValue>();
             Wait(() => 公共.类别list != null, 10000);
         }
+
+        /// <summary>Writes the app's config.ini: the stand-in's database as apptest, user t9, and the lines given.</summary>
+        public void Settings(params string[] lines) =>
+            File.WriteAllLines(Path.Combine(Dir, "Documents", "Photo", "config.ini"), new[]
+            {
+                "VER=1", "DSID=apptest", "DSUser=t9", "DSPassword=0", "COREID=",
+                "IsLocalDB=true", "IP=127.0.0.1", "PORT=" + server.Port,
+            }.Concat(lines));
 
         /// <summary>Runs SQL on the app's database, with the values as @p0, @p1, ...</summary>
         public void Exec(string sql, params object[] values) => Query(sql, values);

@@ -28,7 +28,6 @@ namespace Tests
             start.公共.用户权限.已登录 = false;
             start.LogIn();
             start.Exec("INSERT INTO Config (UserID, Password, EmployeName, Sale_Product_Customer) SELECT 's2', '2', 'S2', 1 WHERE NOT EXISTS (SELECT 1 FROM Config WHERE UserID = 's2')");
-            Nav.CurrentPage.SendAppearing();
         }
 
         public void Dispose()
@@ -36,7 +35,6 @@ namespace Tests
             Environment.SetEnvironmentVariable("STANDIN_NFC", null);
             Nav.PopToRootAsync();
             AppStart.Wait(() => Nav.CurrentPage is HomePage);
-            Nav.CurrentPage.SendDisappearing();
             SynchronizationContext.SetSynchronizationContext(before);
         }
 
