@@ -11,9 +11,13 @@ namespace DORVOLIO.ViewModels
     /// </summary>
     public class ListViewItemTappedBehavior : Behavior<ListView>
     {
+        /// <summary>The list's navigation, so that only its own page's stack acts on a tap.</summary>
+        public INavigation Navigation { get; private set; }
+
         protected override void OnAttachedTo(ListView bindable)
         {
             base.OnAttachedTo(bindable);
+            Navigation = bindable.Navigation;
             bindable.ItemTapped += OnListViewItemTapped;
         }
 

@@ -160,6 +160,11 @@ namespace DORVOLIO.ViewModels
             await Navigation.PushAsync(new ClientsPage(ContextOrder.客户ID.ToString()));
         }
 
+        /// <summary>True when the sender's page is in the same navigation stack as this order.</summary>
+        bool 同栈(INavigation 来源) => 来源.NavigationStack.FirstOrDefault() == Navigation.NavigationStack.FirstOrDefault();
+
+        // The line-tap and client handlers act only on messages from this order's own navigation
+        // stack: an order under the menu and one under the home page can be open at once.
         public void 订阅()
         {
             MessagingCenter.Subscribe<ClientEntryViewModel, string[]>(this, MsgType.SelectClient.ToString(), async (sender, arg) => {
@@ -177,6 +182,9 @@ namespace DORVOLIO.ViewModels
             });
 
             MessagingCenter.Subscribe<OrderFinViewModel,int>(this, MsgType.FinOrders.ToString(), async (sender, arg) => {
+                // Only this order's own checkout. Its page is popped before it sends, so its
+                // stack is empty by then; the order ID is compared instead.
+                if (arg != New_OrderID) return;
                 OrderInfoBoxVisiable = true;
                 ContextOrder = 全局Pos.销售单据头(ContextOrder.OrderID);
 
@@ -208,10 +216,13 @@ namespace DORVOLIO.ViewModels
 			
             MessagingCenter.Subscribe<OrderListViewItemTappedBehavior, OrderDetails>(this, MsgType.ItemTapped.ToString(), async (sender, arg) =>
             {
+                if (!同栈(sender.Navigation)) return;
                 await Navigation.PushAsync(new OrdersProductEntryPage(arg));
             });
 
+            // On 注销 from its own OrderPage, all subscriptions are removed.
             MessagingCenter.Subscribe<OrderPage>(this, MsgType.注销.ToString(), (sender) => {
+                if (sender.Navigation != Navigation) return;
                 MessagingCenter.Unsubscribe<ClientEntryViewModel, string[]>(this, MsgType.SelectClient.ToString());
                 MessagingCenter.Unsubscribe<OrderFinViewModel, int>(this, MsgType.FinOrders.ToString());
                 MessagingCenter.Unsubscribe<OrderFinViewModel, int>(this, MsgType.Refresh.ToString());

@@ -8,6 +8,7 @@ using Plugin.Media;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -70,10 +71,13 @@ namespace DORVOLIO.ViewModels
                 搜索();
             }
 
+            // The tap handler acts only on taps from its own page's navigation stack: the menu's
+            // list and the home page's list can be open at once.
             if (公共.用户权限.已登录)
             {
                 MessagingCenter.Subscribe<ListViewItemTappedBehavior, Products>(this, MsgType.ItemTapped.ToString(), async (sender, arg) =>
                 {
+                    if (!同栈(sender.Navigation)) return;
                     await Navigation.PushAsync(new csApp.Views.ProductEntryPage(arg));
                 });
             }
@@ -87,10 +91,11 @@ namespace DORVOLIO.ViewModels
             });
 
 
-            // The logout message removes all three subscriptions, including its own, so a later
-            // view model instance does not get them twice.
+            // The logout message from its own ProductsPage removes all three subscriptions,
+            // including its own, so a later view model instance does not get them twice.
             MessagingCenter.Subscribe<csApp.Views.ProductsPage>(this, MsgType.注销.ToString(), (sender) =>
             {
+                if (sender.Navigation != Navigation) return;
                 MessagingCenter.Unsubscribe<ListViewItemTappedBehavior, Products>(this, MsgType.ItemTapped.ToString());
                 MessagingCenter.Unsubscribe<ProductEntryViewModel>(this, MsgType.EditProduct.ToString());
                 MessagingCenter.Unsubscribe<csApp.Views.ProductsPage>(this, MsgType.注销.ToString());
@@ -98,6 +103,8 @@ namespace DORVOLIO.ViewModels
         }
 
 
+        /// <summary>True when the sender's page is in the same navigation stack as this list.</summary>
+        bool 同栈(INavigation 来源) => 来源.NavigationStack.FirstOrDefault() == Navigation.NavigationStack.FirstOrDefault();
 
         public override void 搜索()
         {
