@@ -59,10 +59,15 @@ namespace Tests
             AppStart.Wait(() => !((UserEntryViewModel)page.BindingContext).IsRefreshing);
         }
 
+        /// <summary>Back on the home page, once it has appeared.</summary>
         void Back()
         {
+            bool appeared = false;
+            EventHandler seen = (s, e) => appeared = true;
+            Nav.RootPage.Appearing += seen;
             Nav.PopAsync();
-            Top<HomePage>(Nav);
+            Assert.True(AppStart.Wait(() => appeared));
+            Nav.RootPage.Appearing -= seen;
         }
 
         [Fact]
@@ -123,7 +128,7 @@ namespace Tests
                 page = (UserProfilePage)Nav.CurrentPage;
                 Assert.True(AppStart.Wait(() => start.公共.用户权限.EmployeName == card.Split(':')[1].ToUpper()));
             }
-            Assert.Equal("主页 查询 商品 销售 客户 注销 设置 关于", Menu);
+            Assert.True(AppStart.Wait(() => Menu == "主页 查询 商品 销售 客户 注销 设置 关于"), Menu);
             Assert.Empty(HeadlessPlatform.MainThread.Errors);
         }
 
