@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using DORVOLIO.Models;
@@ -32,6 +33,9 @@ namespace DORVOLIO.ViewModels
         public  GlobalValue 公共 { get; set; } = csApp.Startup.serviceProvider.GetRequiredService<GlobalValue>();
 
         public readonly IPos 全局Pos = csApp.Startup.serviceProvider.GetRequiredService<IPos>();
+
+        /// <summary>True when two pages' navigations are one stack: they share its root page.</summary>
+        protected static bool 同栈(INavigation 来源, INavigation 本栈) => 来源.NavigationStack.FirstOrDefault() == 本栈.NavigationStack.FirstOrDefault();
 
         public BaseViewModel()
         {

@@ -6,7 +6,6 @@ using csApp.Views;
 using Microsoft.Extensions.DependencyInjection;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -53,13 +52,13 @@ namespace DORVOLIO.ViewModels
             // menu's list, an order's list and the order can be open at once.
             MessagingCenter.Subscribe<ClientListViewItemTappedBehavior, Clients>(this, csApp.Models.常量.MsgType.ItemTapped.ToString(), async (sender, arg) =>
             {
-                if (!同栈(sender.Navigation)) return;
+                if (!同栈(sender.Navigation, Navigation)) return;
                 await Navigation.PushAsync(new ClientEntryPage(arg));
             });
 
             MessagingCenter.Subscribe<ClientEntryViewModel, string[]>(this, csApp.Models.常量.MsgType.SelectClient.ToString(), async (sender, arg) =>
             {
-                if (!同栈(sender.Navigation)) return;
+                if (!同栈(sender.Navigation, Navigation)) return;
                 // When the list was opened from an order, a selection pops this page too.
                 // Otherwise the list is searched again using the returned ID.
                 if (是订单跳转)
@@ -87,9 +86,6 @@ namespace DORVOLIO.ViewModels
         }
 
 
-
-        /// <summary>True when the sender's page is in the same navigation stack as this list.</summary>
-        bool 同栈(INavigation 来源) => 来源.NavigationStack.FirstOrDefault() == Navigation.NavigationStack.FirstOrDefault();
 
         private List<Clients> items;
         public List<Clients> Items

@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Newtonsoft.Json.Linq;
@@ -160,16 +159,13 @@ namespace DORVOLIO.ViewModels
             await Navigation.PushAsync(new ClientsPage(ContextOrder.客户ID.ToString()));
         }
 
-        /// <summary>True when the sender's page is in the same navigation stack as this order.</summary>
-        bool 同栈(INavigation 来源) => 来源.NavigationStack.FirstOrDefault() == Navigation.NavigationStack.FirstOrDefault();
-
         // The line-tap and client handlers act only on messages from this order's own navigation
         // stack: an order under the menu and one under the home page can be open at once.
         public void 订阅()
         {
             MessagingCenter.Subscribe<ClientEntryViewModel, string[]>(this, MsgType.SelectClient.ToString(), async (sender, arg) => {
                 // Only a client chosen in this order's own navigation stack.
-                if (sender.Navigation.NavigationStack.FirstOrDefault() != Navigation.NavigationStack.FirstOrDefault()) return;
+                if (!同栈(sender.Navigation, Navigation)) return;
                 string SQL_CMD_1 = $"Update Orders set CustomerID=N'{arg[0]?.Replace("'", "''")}' where OrderID={ContextOrder.OrderID}";
                 await 全局Pos.SQL_quiry1A(SQL_CMD_1, false);
                 ContextOrder.客户ID = arg[0];
@@ -216,7 +212,7 @@ namespace DORVOLIO.ViewModels
 			
             MessagingCenter.Subscribe<OrderListViewItemTappedBehavior, OrderDetails>(this, MsgType.ItemTapped.ToString(), async (sender, arg) =>
             {
-                if (!同栈(sender.Navigation)) return;
+                if (!同栈(sender.Navigation, Navigation)) return;
                 await Navigation.PushAsync(new OrdersProductEntryPage(arg));
             });
 

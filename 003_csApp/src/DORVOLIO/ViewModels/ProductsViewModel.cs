@@ -8,7 +8,6 @@ using Plugin.Media;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -77,7 +76,7 @@ namespace DORVOLIO.ViewModels
             {
                 MessagingCenter.Subscribe<ListViewItemTappedBehavior, Products>(this, MsgType.ItemTapped.ToString(), async (sender, arg) =>
                 {
-                    if (!同栈(sender.Navigation)) return;
+                    if (!同栈(sender.Navigation, Navigation)) return;
                     await Navigation.PushAsync(new csApp.Views.ProductEntryPage(arg));
                 });
             }
@@ -103,8 +102,6 @@ namespace DORVOLIO.ViewModels
         }
 
 
-        /// <summary>True when the sender's page is in the same navigation stack as this list.</summary>
-        bool 同栈(INavigation 来源) => 来源.NavigationStack.FirstOrDefault() == Navigation.NavigationStack.FirstOrDefault();
 
         public override void 搜索()
         {
