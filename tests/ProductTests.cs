@@ -12,6 +12,7 @@ using Host;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using static Tests.ClientTests;
 
 namespace Tests
 {
@@ -48,9 +49,6 @@ namespace Tests
             Assert.True(AppStart.Wait(() => Nav.CurrentPage is ProductEntryPage p && p.OneItem.条码 == code));
             return (ProductEntryPage)Nav.CurrentPage;
         }
-
-        static Entry Field(ProductEntryPage page, string placeholder) =>
-            ((Grid)((ScrollView)page.Content).Content).Children.OfType<Entry>().Single(e => e.Placeholder == placeholder);
 
         DataRow Product(string code) =>
             start.Query("SELECT ProductName, UserCode, UnitPrice, CategoryID, UnitsInStock FROM Products WHERE BarCode = @p0", code).Rows.Cast<DataRow>().Single();
