@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -48,6 +52,14 @@ namespace Tests
             cmd.ExecuteNonQuery();
         }
 
+        /// <summary>Runs the step with the process in a culture whose decimal mark is a comma.</summary>
+        public static void InSpanish(Action step)
+        {
+            var saved = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("es-ES");
+            try { step(); } finally { CultureInfo.CurrentCulture = saved; }
+        }
+
         public static Products Product(string barcode, string name, double price) =>
             new Products { 条码 = barcode, 编号 = barcode, 商品 = name, 价格 = price, QuantityPerUnit = 1, QuantityPerUnit2nd = 1 };
 
@@ -66,15 +78,16 @@ namespace Tests
         public DataProductTests(DataDb db) { this.db = db; MsSQL.初始化(db.ConnectionString, true); }
 
         [Fact]
-        public void ProductAddSearchAndUpdateWithImage()
+        public void ProductAddSearchAndUpdateWithImage() => DataDb.InSpanish(() =>
         {
             var p = DataDb.Product("8410001", "Té verde 绿茶", 2.5);
             p.CategoryID = 3;
+            p.成本 = 1.75;
             Assert.True(int.Parse(商品.添加或更新(p)) > 0);
             Assert.True(p.ID > 0);
 
             var found = 商品.查询("绿茶", false).Single();
-            Assert.Equal((p.ID, "8410001", 2.5, 3), (found.ID, found.条码, found.价格, found.CategoryID));
+            Assert.Equal((p.ID, "8410001", 2.5, 1.75, 3), (found.ID, found.条码, found.价格, found.成本, found.CategoryID));
             Assert.Null(found.Image);
 
             p.价格 = 3.25;
@@ -84,6 +97,35 @@ namespace Tests
             found = 商品.查询("8410001", true).Single();
             Assert.Equal(3.25, found.价格);
             Assert.Equal(p.Image, found.Image);
+        });
+
+        [Fact]
+        public void PhotoCacheDownloadsOnlyNamedPictures()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            var requested = new List<string>();
+            using var http = new HttpListener();
+            http.Prefixes.Add($"http://127.0.0.1:{port}/");
+            http.Start();
+            _ = System.Threading.Tasks.Task.Run(async () =>
+            {
+                while (http.IsListening)
+                {
+                    var ctx = await http.GetContextAsync();
+                    lock (requested) requested.Add(ctx.Request.Url.AbsolutePath);
+                    ctx.Response.Close(new byte[] { 0xFF, 0xD8 }, false);
+                }
+            });
+            db.Exec("insert into Products (BarCode, ProductName, Picture) values (N'F1', N'Sin foto', N'old'); insert into Products (BarCode, ProductName, Picture) values (N'F2', N'Con foto', N'p1')");
+            DORVOLIO.vb.Login.Session.PhotoServer = $"http://127.0.0.1:{port}";
+            string folder = Directory.CreateDirectory(Path.Combine(db.Dir, "fotos")).FullName;
+
+            商品.获取商品图片(0, false, folder);
+            Assert.Equal(new[] { "/p1.jpg" }, requested);
+            Assert.True(File.Exists(Path.Combine(folder, "p1.jpg")));
         }
 
         [Fact]
@@ -189,6 +231,18 @@ namespace Tests
         }
 
         [Fact]
+        public void FractionalPriceLineIsUpdatedInPlace() => DataDb.InSpanish(() =>
+        {
+            Order order = 销售.新建单据();
+            string id = order.OrderID.ToString();
+            销售.商品下单(id, 2, "A1", 10.5);
+            销售.商品下单(id, 3, "A1", 10.5);
+            Assert.Equal(31.5, 销售.单据合计(id, order).合计);
+            销售.商品下单(id, 0, "A1", 10.5);
+            Assert.Equal(0, 销售.单据合计(id, order).合计);
+        });
+
+        [Fact]
         public void DebtReceivesNothing()
         {
             Order order = OrderWithLines();
@@ -212,6 +266,10 @@ namespace Tests
             var total = 报表.日报表合计(today, today, 只此两单).Single();
             Assert.Equal((69.0, 34.5, 34.5), (total.合计, total.已收, total.未收));
             Assert.Contains(报表.年报表(new DateTime(today.Year, 1, 1), today), m => m.日期 == $"{today.Year}-{today.Month}" && m.营业额 >= 69);
+            // Top sales: each product's own lines, 10 a unit for 苹果 and 5 less 10% for Pera.
+            var top = 报表.销售排行(today, today);
+            Assert.Equal(2, top.Count);
+            Assert.All(top, r => Assert.Equal((r.商品 == "苹果" ? 10 : 4.5) * r.销售量, r.金额, 6));
 
             // The day runs to 23:59:59: an order late in the evening counts on its own day only.
             db.Exec("update Orders set OrderDate=@p0 where OrderID=@p1", new DateTime(2024, 2, 29, 23, 59, 30), cash.OrderID);

@@ -55,7 +55,7 @@ isnull(sum(Quantity/QuantityPerUnit),0) AS 包数量
 FROM      [Order Details] 
 ";
        
-        private static string Q销售排行表 = @"SELECT  Products.BarCode as 条码 ,Products.ProductName as 商品, cast(SUM([Order Details].Quantity) as int) AS 销售量 , SUM(Orders.Subtotal) AS 金额
+        private static string Q销售排行表 = @"SELECT  Products.BarCode as 条码 ,Products.ProductName as 商品, cast(SUM([Order Details].Quantity) as int) AS 销售量 , SUM([Order Details].UnitPrice * [Order Details].Quantity * (100 - [Order Details].Discount) / 100) AS 金额
             FROM Orders INNER JOIN 
                      [Order Details] ON Orders.OrderID = [Order Details].OrderID LEFT OUTER JOIN
                      Products ON[Order Details].ProductID = Products.ProductID 
@@ -245,11 +245,11 @@ FROM Orders
                 $" Where (OrderID = {New_OrderID})"
                , DORVOLIO.Core.Data.指定格式.单据票脚);
         }
-        public static List<Models.Order> 销售排行(DateTime Date1, DateTime Date2, string Group条件 = "GROUP BY Products.ProductName, Products.BarCode")
+        public static List<Models.ReportTopSale> 销售排行(DateTime Date1, DateTime Date2, string Group条件 = "GROUP BY Products.ProductName, Products.BarCode")
         {
             string datestr = "BETWEEN '" + Tools.ConvDate(Date1) + " 0:0:0' AND '" + Tools.ConvDate(Date2) + " 23:59:59'";
 
-            return (List<Models.Order>)DORVOLIO.vb.MsSQL.数据连接.查询(
+            return (List<Models.ReportTopSale>)DORVOLIO.vb.MsSQL.数据连接.查询(
                 Q销售排行表.Replace("{datestr}", datestr).Replace("{Group条件}", Group条件),
                DORVOLIO.Core.Data.指定格式.销售排行);
         }

@@ -30,16 +30,16 @@ namespace DORVOLIO.Services
                         电话 = Rows["电话"].ToString(),
                         地址 = Rows["地址"].ToString(),
                         税号 = Rows["税号"].ToString(),
-                        消费合计 = Rows["消费合计"] == null ? 0 : Convert.ToDouble(Rows["消费合计"].ToString()),
+                        消费合计 = Rows["消费合计"] == DBNull.Value ? 0 : Convert.ToDouble(Rows["消费合计"].ToString()),
                         价格方式 = Rows["价格方式"].ToString(),
                         VIP卡号 = Rows["VIP卡号"].ToString(),
                         最后消费日期 = Core.Tools.IsDate(Rows["最后消费日期"].ToString()) == true ? Convert.ToDateTime(Rows["最后消费日期"].ToString()) : Convert.ToDateTime("1900-1-1"),
                         FacturaID = Rows["FacturaID"].ToString(),
                         AlbaranID = Rows["AlbaranID"].ToString(),
                         状态 = Rows["状态"].ToString(),
-                        合计 = Rows["合计"] == null ? 0 : Convert.ToDouble(Rows["合计"].ToString()),
-                        已收 = Rows["已收"] == null ? 0 : Convert.ToDouble(Rows["已收"].ToString()),
-                        未收 = Rows["未收"] == null ? 0 : Convert.ToDouble(Rows["未收"].ToString()),
+                        合计 = Rows["合计"] == DBNull.Value ? 0 : Convert.ToDouble(Rows["合计"].ToString()),
+                        已收 = Rows["已收"] == DBNull.Value ? 0 : Convert.ToDouble(Rows["已收"].ToString()),
+                        未收 = Rows["未收"] == DBNull.Value ? 0 : Convert.ToDouble(Rows["未收"].ToString()),
                         备注 = Rows["备注"].ToString(),
                         开单机器 = Rows["开单机器"].ToString(),
                         销售员ID = Rows["销售员ID"].ToString(),
@@ -65,9 +65,9 @@ namespace DORVOLIO.Services
                 {
                     Orders.Add(new OrderTotal
                     {
-                        合计 = Rows["合计"] == null ? 0 : Convert.ToDouble(Rows["合计"].ToString()),
-                        已收 = Rows["已收"] == null ? 0 : Convert.ToDouble(Rows["已收"].ToString()),
-                        未收 = Rows["未收"] == null ? 0 : Convert.ToDouble(Rows["未收"].ToString())
+                        合计 = Rows["合计"] == DBNull.Value ? 0 : Convert.ToDouble(Rows["合计"].ToString()),
+                        已收 = Rows["已收"] == DBNull.Value ? 0 : Convert.ToDouble(Rows["已收"].ToString()),
+                        未收 = Rows["未收"] == DBNull.Value ? 0 : Convert.ToDouble(Rows["未收"].ToString())
                     });
                 }
                 catch (Exception ex)
@@ -87,9 +87,9 @@ namespace DORVOLIO.Services
                 {
                     Orders.Add(new OrderFoots
                     {
-                        合计 = Rows["合计"] == null ? 0 : Convert.ToDouble(Rows["合计"].ToString()),
-                        包数量 = Rows["包数量"] == null ? 0 : Convert.ToSingle(Rows["包数量"].ToString()),
-                        数量 = Rows["数量"] == null ? 0 : Convert.ToSingle(Rows["数量"].ToString())
+                        合计 = Rows["合计"] == DBNull.Value ? 0 : Convert.ToDouble(Rows["合计"].ToString()),
+                        包数量 = Rows["包数量"] == DBNull.Value ? 0 : Convert.ToSingle(Rows["包数量"].ToString()),
+                        数量 = Rows["数量"] == DBNull.Value ? 0 : Convert.ToSingle(Rows["数量"].ToString())
                     });
                 }
                 catch (Exception ex)
@@ -249,22 +249,20 @@ ORDER BY DATALENGTH(Products.BarCode),Products.BarCode", 可编辑.ToString(), N
         public static string 商品下单(string SQL_OrderID, int SQL_Quantity, string SQL_BarCode, double SQL_UnitPrice, string SQL_Discount = "")
         {
             string Qry;
-            string BarCode = (SQL_BarCode ?? "").Replace("'", "''");
-            Qry = DORVOLIO.vb.MsSQL.SQL_quiry1(String.Format("Select  sum(Quantity) As QuantityTotal  FROM [Order Details] where OrderID={0} And  BarCode = N'{1}' and UnitPrice={2}", SQL_OrderID, BarCode, SQL_UnitPrice), true, false);//比较消费 变动价格
+            Qry = DORVOLIO.vb.MsSQL.SQL参数("Select  sum(Quantity) As QuantityTotal  FROM [Order Details] where OrderID=@p0 And  BarCode = @p1 and UnitPrice=@p2", SQL_OrderID, SQL_BarCode ?? "", SQL_UnitPrice);//比较消费 变动价格
             if (Qry.Length > 0)
             {
                 //更新和删除
                 if (SQL_Quantity == 0)
                 {
-                    DORVOLIO.vb.MsSQL.SQL_quiry1(string.Format("delete from [Order Details] where OrderID={0} and BarCode=N'{1}' and UnitPrice={2}", SQL_OrderID, BarCode, SQL_UnitPrice), false, false);
+                    DORVOLIO.vb.MsSQL.SQL参数("delete from [Order Details] where OrderID=@p0 and BarCode=@p1 and UnitPrice=@p2", SQL_OrderID, SQL_BarCode ?? "", SQL_UnitPrice);
 
                 }
                 else
                 {
-                    if (!SQL_Discount.Equals("")) SQL_Discount = ",Discount=" + SQL_Discount;
-                    DORVOLIO.vb.MsSQL.SQL_quiry1(string.Format(@"UPDATE [Order Details] SET Quantity={0} {1} WHERE BarCode=N'{2}' and OrderID={3} and UnitPrice={4};delete  from [Order Details] where ID not in ( 
-                        select max(ID) from[Order Details] where OrderID = {5} And BarCode = N'{6}' and UnitPrice = {7}
-                        ) and OrderID = {8} And BarCode = N'{9}' and UnitPrice = {10}", SQL_Quantity, SQL_Discount, BarCode, SQL_OrderID, SQL_UnitPrice, SQL_OrderID, BarCode, SQL_UnitPrice, SQL_OrderID, BarCode, SQL_UnitPrice), false, false);
+                    DORVOLIO.vb.MsSQL.SQL参数(@"UPDATE [Order Details] SET Quantity=@p3 " + (SQL_Discount.Equals("") ? "" : ",Discount=@p4") + @" WHERE BarCode=@p1 and OrderID=@p0 and UnitPrice=@p2;delete  from [Order Details] where ID not in ( 
+                        select max(ID) from[Order Details] where OrderID = @p0 And BarCode = @p1 and UnitPrice = @p2
+                        ) and OrderID = @p0 And BarCode = @p1 and UnitPrice = @p2", SQL_OrderID, SQL_BarCode ?? "", SQL_UnitPrice, SQL_Quantity, SQL_Discount);
 
                 }
             }
@@ -279,7 +277,7 @@ ORDER BY DATALENGTH(Products.BarCode),Products.BarCode", 可编辑.ToString(), N
         public static Models.Order 单据合计(string SQL_OrderID, Models.Order OrderInfo)
         {
 
-            string SQL = vb.MsSQL.SQL_quiry1(string.Format(@"SELECT   sum(UnitPrice * Quantity * (100 - Discount) / 100)  FROM [Order Details] where OrderID= {0}", SQL_OrderID), false, false);
+            string SQL = vb.MsSQL.SQL参数(@"SELECT   sum(UnitPrice * Quantity * (100 - Discount) / 100)  FROM [Order Details] where OrderID= @p0", SQL_OrderID);
             if (Core.Tools.IsNumeric(SQL, false))
             {
                 OrderInfo.合计 = Double.Parse(SQL);

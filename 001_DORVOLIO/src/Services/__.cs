@@ -161,7 +161,7 @@ from products " +
                     }
                     else
                     {
-                        if (p.图片 != null && apseestatic != null && apseestatic.Length > 0)
+                        if (!string.IsNullOrEmpty(p.图片) && apseestatic != null && apseestatic.Length > 0)
                         {
                             调试.输出.Log($"保存http图片缓存: {p.ID}.jpg /r/n 来源: {apseestatic}{p.图片}.jpg");
                             downloader.DownloadFile(apseestatic + "/" + p.图片+".jpg", savefilepath);
@@ -187,7 +187,7 @@ from products " +
         public static string 添加或更新(Products 商品)
         {
             string 查询 = MsSQL.SQL_quiry1(
-                商品.ID != 0 ? $@"update products set 
+                商品.ID != 0 ? FormattableString.Invariant($@"update products set 
 BarCode=N'{SqlText(商品.条码)}', 
 UserCode=N'{SqlText(商品.编号)}', 
 ProductName=N'{SqlText(商品.商品)}',
@@ -206,15 +206,16 @@ CategoryID={商品.CategoryID},
 MarketingNO={商品.MarketingNO},
 Picture=N'{SqlText(商品.图片)}',
 StorageLocation=N'{SqlText(商品.StorageLocation)}'
-Where ProductID={商品.ID}" :
-$@"insert into products  
-           (BarCode,UserCode,ProductName,
+Where ProductID={商品.ID}") :
+FormattableString.Invariant($@"insert into products  
+           (BarCode,UserCode,ProductName,PricePurchase,
             UnitPrice,UnitPrice2,UnitPrice3,UnitPrice4,UnitPrice5,Tax,
             Discount,ProductName3,QuantityPerUnit,QuantityPerUnit2nd,CategoryID,MarketingNO,Picture,StorageLocation  
           ) VALUES
            (N'{SqlText(商品.条码)}', 
             N'{SqlText(商品.编号)}', 
             N'{SqlText(商品.商品)}',
+            {商品.成本},
             {商品.价格},
             {商品.价格2},
             {商品.价格3},
@@ -229,7 +230,7 @@ $@"insert into products
             {商品.MarketingNO},
             N'{SqlText(商品.图片)}' ,
             N'{SqlText(商品.StorageLocation)}' 
-            ) select scope_identity()");
+            ) select scope_identity()"));
 
             if(商品.ID==0 && Tools.IsNumeric(查询))
             {

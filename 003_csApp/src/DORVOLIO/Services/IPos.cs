@@ -77,7 +77,7 @@ namespace DORVOLIO.Services
 
         Task<List<OrderFoots>> 单据票脚Async(int New_OrderID);
 
-        Task<List<Order>> 销售排行Async(DateTime Date1, DateTime Date2, string Group条件 = "GROUP BY Products.ProductName, Products.BarCode");
+        Task<List<ReportTopSale>> 销售排行Async(DateTime Date1, DateTime Date2, string Group条件 = "GROUP BY Products.ProductName, Products.BarCode");
         #endregion 报表
 
         Task<bool> PrintAsync(string prntype, string New_OrderID = "", string InvoiceInfo = "");

@@ -237,7 +237,7 @@ namespace DORVOLIO.Services
             return await Task.Run(()=>报表.单据票脚(New_OrderID));
         }
 
-        public async Task<List<Order>> 销售排行Async(DateTime Date1, DateTime Date2, string Group条件 = "GROUP BY Products.ProductName, Products.BarCode")
+        public async Task<List<ReportTopSale>> 销售排行Async(DateTime Date1, DateTime Date2, string Group条件 = "GROUP BY Products.ProductName, Products.BarCode")
         {
             return await Task.Run(()=>报表.销售排行(Date1, Date2, Group条件));
         }
