@@ -11,7 +11,7 @@ namespace Tests
         [InlineData(typeof(FilterInvert), 0x123456, 0xEDCBA9)]
         [InlineData(typeof(FilterSilver), 0xFF0000, 0x4C4C4C)]       // 0.299 * 255 = 76.2
         [InlineData(typeof(FilterSilverAvg), 0xFF0001, 0x555555)]    // 256 / 3 = 85.3
-        [InlineData(typeof(FilterStyleBlueSky), 0x6496C8, 0x0064C8)] // h 210, s 0.5 -> 1.0, v 200
+        [InlineData(typeof(FilterStyleBlueSky), 0x6496C8, 0x6094C8)] // h 210, s 0.5 -> 0.52, v 200
         [InlineData(typeof(FilterStyleBlueSky), 0xFF2000, 0xFF2000)] // h 7.5: out of range, kept
         public void Filter2D(Type filter, int pixel, int expected)
         {
@@ -33,9 +33,9 @@ namespace Tests
         [Fact]
         public void AnalysisHueCountsSaturatedReds()
         {
-            // Counted: h 3.8 and h 356.2 with s 1. Not: h exactly 0, s 0.5, green.
+            // Counted: h 3.8, h 356.2 and h exactly 0 with s 1. Not: s 0.5, green.
             int[] pixels = { 0xFF1000, 0xFF0010, 0xFF0000, 0xFF8080, 0x00FF00 };
-            Assert.Equal("Red count Len=2", ((IAnalysis)new AnalysisHue()).Compute(pixels));
+            Assert.Equal("Red count Len=3", ((IAnalysis)new AnalysisHue()).Compute(pixels));
         }
 
         // Each row is one hsv2rgb sector (0 to 5) or the grey branch, and one rgb2hsv branch.

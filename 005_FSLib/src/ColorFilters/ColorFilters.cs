@@ -25,11 +25,10 @@ namespace ColorFilters
             }
             else
             {
-                // Example: h=210 and s=0.5 give distance 10, so delta = 0.5 + 0.02 = 0.52.
-                delta = s + 0.2 * 1.0 / distance;
+                // Example: h=210 and s=0.5 give distance 10, so delta = 0.02.
+                delta = 0.2 * 1.0 / distance;
             }
-            // The result is capped at 1.0, so the example above gives saturation 1.0 rather than
-            // 1.02.
+            // The result is capped at 1.0; the example above gives saturation 0.52.
             double saturation = (s + delta > 1.0) ? 1.0 : s + delta;
             return new Tuple<double, double, TValue>(h, saturation, v);
         }
@@ -129,8 +128,7 @@ namespace ColorFilters
             }
 
             /// <summary>
-            /// Matches strongly saturated reds. Both hue windows are open intervals, so a hue of
-            /// exactly 0 is never counted.
+            /// Matches strongly saturated reds: hues from 0 up to 30, and above 330.
             /// </summary>
             public override bool Invoke(int x)
             {
@@ -139,7 +137,7 @@ namespace ColorFilters
                 double h = hsv.Item1;
                 double s = hsv.Item2;
                 // Saturation must be strictly above 0.8 in both windows.
-                if (0.0 < h && h < 30.0 && s > 0.8)
+                if (0.0 <= h && h < 30.0 && s > 0.8)
                 {
                     return true;
                 }
