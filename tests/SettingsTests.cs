@@ -67,6 +67,8 @@ namespace Tests
         {
             var page = start.Menu<ConfigPage>("设置");
             var cell = Cells(page).OfType<TextCell>().First(c => c.Text.StartsWith("COREID"));
+            Assert.StartsWith("本机IP:", cell.Detail);
+            Assert.DoesNotContain("127.0.0.1", cell.Detail); // the device's address, not the host name's loopback
             Environment.SetEnvironmentVariable("STANDIN_SCAN", "apptest");
             page.ToolbarItems.First(t => t.Text == "扫码").Command.Execute(null);
             Assert.True(AppStart.Wait(() => cell.Text == "COREID apptest"), cell.Text);

@@ -16,11 +16,14 @@ namespace csApp.Droid.DependencyServices
     {
         public string GetIPAddress()
         {
-            var strHostName = Dns.GetHostName();
-            var ipEntry = Dns.GetHostAddresses(strHostName);
+            // The host name resolves to loopback on a device, so the addresses come from the
+            // interfaces that are up and not loopback.
+            var ipEntry = NetworkInterface.GetAllNetworkInterfaces()
+                .Where(nic => nic.OperationalStatus == OperationalStatus.Up && nic.NetworkInterfaceType != NetworkInterfaceType.Loopback)
+                .SelectMany(nic => nic.GetIPProperties().UnicastAddresses).Select(a => a.Address)
+                .Where(ip => ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToArray();
 
-            // Only the first address the host name resolves to is returned; null when it resolves
-            // to none.
+            // Only the first such IPv4 address is returned; null when there is none.
             if(ipEntry != null && ipEntry.Length > 0 && ipEntry[0] != null)
             {
                 return ipEntry[0].ToString();

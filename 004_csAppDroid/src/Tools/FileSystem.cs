@@ -17,7 +17,7 @@ namespace csApp.Droid.Tools
         public string ExternalStorageDirectory()
         {
             // External storage's absolute path is returned only while it is mounted read-write;
-            // otherwise the Documents folder name constant is returned.
+            // otherwise the app's own files folder.
             if (Android.OS.Environment.MediaMounted.Equals(Android.OS.Environment.ExternalStorageState))
             {
 
@@ -25,7 +25,7 @@ namespace csApp.Droid.Tools
             }
 
             else
-                return Android.OS.Environment.DirectoryDocuments;
+                return System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
         }
         public string DirectoryDocuments()
         {
@@ -36,7 +36,7 @@ namespace csApp.Droid.Tools
             }
 
             else
-                return Android.OS.Environment.DirectoryDocuments;
+                return System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
         }
 
         public string SaveCountAsync(string msg)
@@ -46,7 +46,7 @@ namespace csApp.Droid.Tools
             var path = System.IO.Path.Combine(ExternalStorageDirectory(), "count.txt");
             using (StreamWriter outputFile = File.CreateText(path))
             {
-                outputFile.WriteLineAsync(msg);
+                outputFile.WriteLine(msg);
             }
             return path;
         }
