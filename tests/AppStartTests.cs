@@ -111,6 +111,15 @@ namespace Tests
             return Top<T>(Nav);
         }
 
+        /// <summary>The picture as an image load reads it: from the stream the source gives, which it then closes.</summary>
+        public static byte[] Load(ImageSource source)
+        {
+            using var stream = ((StreamImageSource)source).Stream(CancellationToken.None).Result;
+            var bytes = new MemoryStream();
+            stream.CopyTo(bytes);
+            return bytes.ToArray();
+        }
+
         /// <summary>Runs the test on the main thread's context; nothing an async handler throws may be lost.</summary>
         public static void OnMainThread(Action test)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using csApp.Views;
@@ -62,9 +63,22 @@ namespace Tests
             ((ClientsViewModel)list.BindingContext).新加按钮.Execute(null);
             var entry = Top<ClientEntryPage>(nav);
             Field(entry, "客户名称").Text = "王五";
+            // A photo of a client not yet saved is stored under the ID its save gives.
+            var folder = Path.Combine(start.公共.FolderPathDSID, "Client");
+            var photo = Path.Combine(start.Dir, "client.jpg");
+            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 7, 0xFF, 0xD9 });
+            Environment.SetEnvironmentVariable("STANDIN_PHOTO", photo);
+            HeadlessPlatform.Answers.Enqueue("拍照");
+            ((ClientEntryViewModel)entry.BindingContext).拍照Command.Execute(null);
+            Environment.SetEnvironmentVariable("STANDIN_PHOTO", null);
+            Assert.True(AppStart.Wait(() => ((ClientEntryViewModel)entry.BindingContext).照片 != null));
+            Assert.False(File.Exists(Path.Combine(folder, "0.jpg")));
             ((ClientEntryViewModel)entry.BindingContext).保存Command.Execute(null);
             Top<ClientsPage>(nav);
             Assert.Equal(1, start.Query("SELECT * FROM Customers WHERE CompanyName = @p0", "王五").Rows.Count);
+            var id = start.Query("SELECT CustomerID FROM Customers WHERE CompanyName = @p0", "王五").Rows[0][0];
+            Assert.True(AppStart.Wait(() => File.Exists(Path.Combine(folder, id + ".jpg"))));
+            Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(Path.Combine(folder, id + ".jpg")));
 
             Tap(list, "张记商行");
             entry = Top<ClientEntryPage>(nav);
@@ -81,6 +95,14 @@ namespace Tests
             Top<ClientsPage>(nav);
             var row = start.Query("SELECT Phone, VIPID FROM Customers WHERE CompanyName = @p0", "张记商行").Rows[0];
             Assert.Equal(new object[] { "222", "VIP-9" }, row.ItemArray);
+
+            // A change then 选择: the app sees the change and saves it once the alert is accepted.
+            Tap(list, "张记商行");
+            entry = Top<ClientEntryPage>(nav);
+            Field(entry, "电话").Text = "333";
+            ((ClientEntryViewModel)entry.BindingContext).选择Command.Execute(null);
+            Top<ClientsPage>(nav);
+            Assert.True(AppStart.Wait(() => "333".Equals(start.Query("SELECT Phone FROM Customers WHERE CompanyName = @p0", "张记商行").Rows[0][0])));
             Assert.Empty(HeadlessPlatform.MainThread.Errors);
         }
 
@@ -139,6 +161,39 @@ namespace Tests
             Top<SuppliersPage>(nav);
             Assert.Equal(1, start.Query("SELECT * FROM Suppliers WHERE CompanyName = @p0", "南湖商社").Rows.Count);
             Assert.True(AppStart.Wait(() => vm.SuppliersList.Any(s => s.CompanyName == "南湖商社")));
+
+            // The entry page's photo, taken or picked, loads as often as the image asks for it.
+            nav.RootPage.FindByName<ListView>("listViewOrdersList").NotifyRowTapped(0, null);
+            entry = Top<SupplierEntryPage>(nav);
+            var image = entry.FindByName<Image>("PhotoImage");
+            var photo = Path.Combine(start.Dir, "supplier.jpg");
+            File.WriteAllBytes(photo, new byte[] { 0xFF, 0xD8, 5, 0xFF, 0xD9 });
+            Environment.SetEnvironmentVariable("STANDIN_PHOTO", photo);
+            try
+            {
+                foreach (var source in new[] { "拍照", "从相册选择" })
+                {
+                    image.Source = null;
+                    HeadlessPlatform.Answers.Enqueue(source);
+                    ((TapGestureRecognizer)image.GestureRecognizers[0]).SendTapped(image);
+                    Assert.True(AppStart.Wait(() => image.Source != null));
+                    Assert.Equal(File.ReadAllBytes(photo), AppStart.Load(image.Source));
+                    Assert.Equal(File.ReadAllBytes(photo), AppStart.Load(image.Source));
+                }
+            }
+            finally { Environment.SetEnvironmentVariable("STANDIN_PHOTO", null); }
+            entry.Navigation.PopAsync();
+            Top<SuppliersPage>(nav);
+
+            // A suppliers page that has closed opens no entry page any more.
+            var closed = new SuppliersPage();
+            start.Nav.PushAsync(closed);
+            Top<SuppliersPage>(start.Nav);
+            start.Nav.PopAsync();
+            Assert.True(AppStart.Wait(() => closed.Parent == null));
+            ((SuppliersViewModel)nav.RootPage.BindingContext).AddCommand.Execute(null);
+            Top<SupplierEntryPage>(nav).Navigation.PopAsync();
+            Assert.Empty(closed.Navigation.NavigationStack);
             Assert.Empty(HeadlessPlatform.MainThread.Errors);
         }
     }

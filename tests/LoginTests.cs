@@ -129,6 +129,14 @@ namespace Tests
                 Assert.True(AppStart.Wait(() => start.公共.用户权限.EmployeName == card.Split(':')[1].ToUpper()));
             }
             Assert.True(AppStart.Wait(() => Menu == "主页 查询 商品 销售 客户 注销 设置 关于"), Menu);
+
+            // A product card with no code after its kind is shown, not thrown.
+            string shown = null;
+            MessagingCenter.Subscribe<Page, Xamarin.Forms.Internals.AlertArguments>(this, "Xamarin.SendAlert", (p, a) => shown = a.Message);
+            Environment.SetEnvironmentVariable("STANDIN_NFC", "商品卡");
+            Nav.PopAsync();
+            Assert.True(AppStart.Wait(() => shown == "扫码" || HeadlessPlatform.MainThread.Errors.Count > 0));
+            MessagingCenter.Unsubscribe<Page, Xamarin.Forms.Internals.AlertArguments>(this, "Xamarin.SendAlert");
             Assert.Empty(HeadlessPlatform.MainThread.Errors);
         }
 

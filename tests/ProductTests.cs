@@ -131,6 +131,10 @@ namespace Tests
                 var cloud = Path.Combine(Environment.GetEnvironmentVariable("STANDIN_DROPBOX"), "APP", "apptest", "Product", "C02.jpg");
                 Assert.True(AppStart.Wait(() => File.Exists(kept) && File.Exists(cloud)));
                 Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(cloud));
+                // The image loads the picture as often as it asks for it.
+                var shown = ((ProductEntryViewModel)page.BindingContext).照片;
+                Assert.Equal(File.ReadAllBytes(photo), AppStart.Load(shown));
+                Assert.Equal(File.ReadAllBytes(photo), AppStart.Load(shown));
             }
             finally { Environment.SetEnvironmentVariable("STANDIN_PHOTO", null); }
         });
@@ -142,10 +146,20 @@ namespace Tests
             MessagingCenter.Subscribe<Page, AlertArguments>(alerts, "Xamarin.SendAlert", (p, a) => { lock (alerts) alerts.Add(a.Message); });
             try
             {
-                var vm = (ProductEntryViewModel)Edit("6902001").BindingContext;
+                var page = Edit("6902001");
+                var vm = (ProductEntryViewModel)page.BindingContext;
                 HeadlessPlatform.Answers.Enqueue("abc");
                 vm.盘点Command.Execute(null);
                 Assert.True(AppStart.Wait(() => alerts.Contains("盘点数量不合法")));
+                Assert.Empty(start.Query("SELECT PurchaseID FROM Purchases").Rows);
+
+                // A count not confirmed changes nothing, and the page stays open for another.
+                foreach (var answer in new[] { "7", "盘点", "取消" })
+                    HeadlessPlatform.Answers.Enqueue(answer);
+                vm.盘点Command.Execute(null);
+                Assert.True(AppStart.Wait(() => alerts.Any(m => m.StartsWith("最终库存"))));
+                Thread.Sleep(200);
+                Assert.Same(page, Nav.CurrentPage);
                 Assert.Empty(start.Query("SELECT PurchaseID FROM Purchases").Rows);
 
                 foreach (var answer in new[] { "7", "盘点", "确定" })

@@ -76,6 +76,12 @@ namespace Tests
             Assert.Equal(new[] { 1, 2, 3 }, vm.Items.Select(o => o.OrderID));
             Assert.Equal(new[] { 10.0, 20, 7 }, vm.Items.Select(o => o.合计));
             Assert.Equal((37.0, 32.0, 5.0), (vm.ItemsFoot.Single().合计, vm.ItemsFoot.Single().已收, vm.ItemsFoot.Single().未收));
+
+            // A month picked while the last pick's query runs is searched once that query ends.
+            Search(vm, () => vm.起始日期 = new DateTime(2023, 1, 1));
+            vm.PickerDatesSelectedIndex = 3;
+            vm.PickerDatesSelectedIndex = 2;
+            Assert.True(AppStart.Wait(() => !vm.IsRefreshing && vm.Items.Select(o => o.OrderID).SequenceEqual(new[] { 1, 2, 3 })));
         });
 
         [Fact]
@@ -105,6 +111,11 @@ namespace Tests
             Assert.Equal(new[] { ("2023-03-14", 30.0, 25.0, 5.0, 10.0, 15.0, 0.0, 0.0), ("2023-03-15", 7, 7, 0, 0, 0, 7, 0) },
                 vm.Items.Select(r => (r.日期, r.营业额, r.已收, r.未收, r.现金, r.VISA, r.汇款, r.其他)));
             Assert.Equal(37, vm.ItemsFoot.Single().合计);
+
+            // A month picked while the last pick's query runs is searched once that query ends.
+            vm.PickerDatesSelectedIndex = 3;
+            vm.PickerDatesSelectedIndex = 2;
+            Assert.True(AppStart.Wait(() => !vm.IsRefreshing && vm.Items.Select(r => r.日期).SequenceEqual(new[] { "2023-03-14", "2023-03-15" })));
 
             var day = (ReportDayViewModel)Tap<ReportDayPage>(page, r => ((ReportsMounthApp)r).日期 == "2023-03-15").BindingContext;
             Assert.True(AppStart.Wait(() => day.Items.Count > 0 && !day.IsRefreshing));

@@ -136,8 +136,9 @@ namespace Tests
             Save("L1", 2.5.ToString("N2"), "3", "10");
             HeadlessPlatform.Answers.Enqueue("2.6");
             Save("L2", "自定价格", "2");
+            Save("L2", "自定价格", "3"); // the price prompt cancelled: the line keeps its price
             var lines = start.Query("SELECT BarCode, UnitPrice, Quantity, Discount FROM [Order Details] WHERE OrderID = @p0 ORDER BY BarCode", vm.New_OrderID);
-            Assert.Equal(new[] { "L1 2.5 3 10", "L2 2.6 2 0" }, lines.Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray)));
+            Assert.Equal(new[] { "L1 2.5 3 10", "L2 2.6 3 0" }, lines.Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray)));
             Assert.Empty(HeadlessPlatform.MainThread.Errors);
         }
 
@@ -181,6 +182,11 @@ namespace Tests
             Assert.Equal(new object[] { "已结账", 2.23, 2.23, 0.0 }, Row(paid, card));
 
             fin = Checkout(debt, out orders);
+            int printed = printer.Received;
+            fin.执行Command.Execute("FinishOrder"); // the payment sheet cancelled: nothing printed or settled
+            Assert.False(AppStart.Wait(() => printer.Received > printed, 500));
+            Assert.Equal("服务中", Row(paid, debt)[0]);
+            Assert.Same(fin, Top<OrderFinPage>(orders).BindingContext);
             HeadlessPlatform.Answers.Enqueue("欠款");
             fin.执行Command.Execute("FinishOrder");
             Top<OrdersListPage>(orders);

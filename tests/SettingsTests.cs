@@ -83,6 +83,13 @@ namespace Tests
             var dsid = start.公共.appSetting.DSID.ToLower();
             var local = Path.Combine(start.公共.FolderPath, dsid, "Client");
             var cloud = Path.Combine(start.Dir, "dropbox", "APP", dsid, "Client");
+            // A run with no file to sync ends, and the next one is not refused.
+            foreach (var f in Directory.GetFiles(Path.Combine(start.公共.FolderPath, dsid), "*", SearchOption.AllDirectories))
+                File.Delete(f);
+            if (Directory.Exists(Path.Combine(start.Dir, "dropbox")))
+                Directory.Delete(Path.Combine(start.Dir, "dropbox"), true);
+            Tap(page, "同步图片缓存");
+            Assert.False(start.公共.IsBusy);
             Directory.CreateDirectory(cloud);
             File.WriteAllText(Path.Combine(local, "up.jpg"), "up");
             File.WriteAllText(Path.Combine(cloud, "down.jpg"), "down");
@@ -137,9 +144,9 @@ namespace Tests
             Tap(start.Menu<ConfigPage>("设置"), "检查权限");
             var page = Top<CheckPermissionPage>(Nav);
             var vm = (CheckPermissionViewModel)page.BindingContext;
-            // Both runs, one after another and all at once, say each phrase.
-            var said = Printed(() => Button(page, "文本到语音转换").SendClicked(), s => !vm.IsBusy2 && s.Split("say: Hello World 3").Length == 3);
-            Assert.Equal(3, said.Split("say: Hello World 3").Length);
+            // Each phrase is said once, also after a while.
+            var said = Printed(() => { Button(page, "文本到语音转换").SendClicked(); Thread.Sleep(2000); }, s => !vm.IsBusy2 && s.Contains("say: Hello World 3"));
+            Assert.Equal(new[] { 2, 2, 2 }, new[] { 1, 2, 3 }.Select(i => said.Split("say: Hello World " + i).Length));
             Assert.False(vm.IsBusy2);
             Assert.Empty(HeadlessPlatform.MainThread.Errors);
         }

@@ -77,9 +77,11 @@ namespace Plugin.Media.Abstractions
 
         public string Path { get; }
 
-        /// <summary>A new stream on the picture each time.</summary>
-        public Stream GetStream() => File.OpenRead(Path);
+        bool disposed;
 
-        public void Dispose() { }
+        /// <summary>A new stream on the picture each time, until the file is disposed.</summary>
+        public Stream GetStream() => disposed ? throw new ObjectDisposedException(nameof(MediaFile)) : File.OpenRead(Path);
+
+        public void Dispose() => disposed = true;
     }
 }

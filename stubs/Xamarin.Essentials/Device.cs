@@ -106,8 +106,7 @@ namespace Xamarin.Essentials
 
     public static class Launcher
     {
-        /// <summary>Any absolute address has an app to open it.</summary>
-        public static Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(uri.IsAbsoluteUri);
+        public static Task OpenAsync(Uri uri) => DeviceLog.Print($"open {uri} in its app");
     }
 
     public class ShareTextRequest

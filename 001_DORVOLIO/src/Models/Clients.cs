@@ -44,6 +44,15 @@ namespace DORVOLIO.Models
             set { pic = value; OnPropertyChanged(); }
         }
 
+        /// <summary>A copy, so the entry page can tell whether the client was changed.</summary>
+        public Clients Clone() => (Clients)MemberwiseClone();
+
+        /// <summary>The same client with the same fields that the entry page edits.</summary>
+        public override bool Equals(object obj) => obj is Clients c &&
+            (ID, 客户名称, 电话, 税号, 地址, VIP卡号, 备注, 价格方式) == (c.ID, c.客户名称, c.电话, c.税号, c.地址, c.VIP卡号, c.备注, c.价格方式);
+
+        public override int GetHashCode() => ID;
+
         public event PropertyChangedEventHandler PropertyChanged;
         protected void OnPropertyChanged([CallerMemberName] string propertyName = "")
         {

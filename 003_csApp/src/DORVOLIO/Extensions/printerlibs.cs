@@ -23,14 +23,14 @@ namespace DORVOLIO.Extensions
 
         public string print()
         {
-            int ESC = 27; int LF = 10;
+            string ESC = "\x1B"; string LF = "\n";
 
-            string output = ESC.ToString() + '@' + ESC.ToString() + '!' + 56
+            string output = ESC.ToString() + '@' + ESC.ToString() + '!' + (char)56
                 + "BEST DEAL STORES"
-                + (LF + LF) + ESC.ToString() + '!' + ((int)0) + (LF + LF)
-                + ESC.ToString() + '!' + ((int)24)
+                + (LF + LF) + ESC.ToString() + '!' + (char)0 + (LF + LF)
+                + ESC.ToString() + '!' + (char)24
                 + "# ITEMS SOLD 2 打印测试"
-                + ESC.ToString() + '!' + ((int)0) + (LF + LF)
+                + ESC.ToString() + '!' + (char)0 + (LF + LF)
                 + ("11/03/13  19:53:17") + (LF + LF)
                 + (LF + LF);
 

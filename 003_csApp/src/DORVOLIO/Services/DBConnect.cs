@@ -30,7 +30,7 @@ namespace DORVOLIO.Services
         {
             try
             {
-                new SqlConnection(con(coreID)[0]).Open();
+                using (var 连接 = new SqlConnection(con(coreID)[0])) 连接.Open();
                 await Application.Current.MainPage.DisplayAlert("连接成功.", null, "确定");
                 return con(coreID);
             }

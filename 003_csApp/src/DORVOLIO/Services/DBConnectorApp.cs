@@ -80,7 +80,6 @@ namespace DORVOLIO.Services
     <!--<logger name=""POS20.Program"" minlevel=""Debug"" writeTo=""logConsole""/>-->
     <!--All logs, including from Microsoft-->
     <logger name=""*"" minlevel=""Trace"" writeTo=""allfile"" />
-    <logger name=""*"" minlevel=""Info"" writeTo=""allfile"" />
     <logger name=""*"" minlevel=""Warn"" writeTo=""warnfile"" />
     <!--跳过所有级别的Microsoft组件的日志记录-->
     <logger name=""Microsoft.*"" maxlevel=""Info"" final=""true"" />

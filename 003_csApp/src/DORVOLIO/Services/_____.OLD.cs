@@ -175,7 +175,7 @@ namespace DORVOLIO.Services
 
         public async Task 进货单下单(string New_PurcharseID, string SQL_BarCode, int SQL_Quantity, int SQL_Bultos = 0, int SQL_Bultos2nd = 0)
         {
-            await Task.Run(() => PurchaseOld.SavePucharseDetails(New_PurcharseID, SQL_BarCode, SQL_Quantity, 0, 0));
+            await Task.Run(() => PurchaseOld.SavePucharseDetails(New_PurcharseID, SQL_BarCode, SQL_Quantity, SQL_Bultos, SQL_Bultos2nd));
         }
 
         public async Task<string> 进货单据结账(int SQL_OrderID, bool isCheckout = true)

@@ -124,8 +124,8 @@ namespace DORVOLIO.ViewModels
         }
         /// <summary>
         /// Returns the trimmed barcode text. Returns an empty string when the scan is cancelled or
-        /// throws, and always on UWP, where the text is written to 扫描结果 later from the scan
-        /// callback.
+        /// throws, and always on UWP, where the text is written to 扫描结果 and raised as BarcodeEvent
+        /// later from the scan callback.
         /// </summary>
         public async Task<string> 扫描条码()
         {
@@ -161,6 +161,7 @@ namespace DORVOLIO.ViewModels
                         {
                             Application.Current.MainPage.Navigation.PopModalAsync();
                             扫描结果 = result.Text.Trim();
+                            OnBarcodeEventLog(扫描结果);
                         });
                     };
                 }
@@ -192,21 +193,22 @@ namespace DORVOLIO.ViewModels
             return "";
         }
         /// <summary>
-        /// By default the longest side is 1000 px at compression quality 75. The image factory
-        /// returns the current 照片Stream each time it is called, so replacing that property changes
-        /// what a later load reads.
+        /// By default the longest side is 1000 px at compression quality 75. The picture is read
+        /// once; 照片Stream, each load of the image and PictureEvent get their own stream over it.
         /// </summary>
         public async void 拍照A(bool 原始图像存在 = false, int 图像大小 = 1000, int 压缩率 = 75)
         {
 
             Stream stream = await 拍照(原始图像存在, 图像大小, 压缩率);
             if (stream == null) return;
-            照片Stream = stream;
+            byte[] 图像;
+            using (stream) 图像 = Tools.StreamToBytes(stream);
+            照片Stream = new MemoryStream(图像);
             照片 = ImageSource.FromStream(() =>
             {
-                return 照片Stream;
+                return new MemoryStream(图像);
             });
-            OnPictureEvent(照片Stream, 照片);
+            OnPictureEvent(new MemoryStream(图像), 照片);
 
         }
         /// <summary>

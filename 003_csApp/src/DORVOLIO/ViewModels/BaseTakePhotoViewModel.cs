@@ -43,10 +43,9 @@ namespace DORVOLIO.ViewModels
         private async void 拍照A()
         {
             Stream pickedImage = await 拍照();
-            Stream imgStream = pickedImage;
-            // The stream is captured in a local, so the image source keeps reading the stream from
-            // this call.
-            照片 = ImageSource.FromStream(() => imgStream);
+            byte[] 图像 = pickedImage == null ? null : DORVOLIO.Core.Tools.StreamToBytes(pickedImage);
+            // The picture is read once, so each load of the image gets its own stream over it.
+            照片 = ImageSource.FromStream(() => 图像 == null ? null : new MemoryStream(图像));
         }
 
         public async Task<Stream> 拍照()

@@ -48,7 +48,7 @@ namespace DORVOLIO.ViewModels
         }
 
 
-        async private void 检查权限( )
+        async private Task 检查权限( )
         {
             // On WPF nothing is checked, so 当前权限 keeps its defaults and iMedia stays unset.
             if (Device.RuntimePlatform != "WPF")
@@ -76,7 +76,7 @@ namespace DORVOLIO.ViewModels
             // Asks for all three in one prompt. The third permission follows the same platform
             // choice that 检查权限 uses for the gallery.
             await Plugin.Permissions.CrossPermissions.Current.RequestPermissionsAsync(Plugin.Permissions.Abstractions.Permission.Camera, Plugin.Permissions.Abstractions.Permission.Location, Device.RuntimePlatform == Device.Android ? Plugin.Permissions.Abstractions.Permission.Storage : Plugin.Permissions.Abstractions.Permission.Photos);
-            检查权限();
+            await 检查权限();
             if (!当前权限.相机 || !当前权限.定位 || !当前权限.图库)
             {
                 // Opens the system settings page when any of the three is still false, so the user
@@ -119,14 +119,6 @@ namespace DORVOLIO.ViewModels
         public void SpeakMultiple( )
         {
             IsBusy2 = true;
-            // Speaks the three phrases one after another on a pool thread, then clears IsBusy2.
-            _ = Task.Run(async ( ) =>
-             {
-                 await Xamarin.Essentials.TextToSpeech.SpeakAsync("Hello World 1");
-                 await Xamarin.Essentials.TextToSpeech.SpeakAsync("Hello World 2");
-                 await Xamarin.Essentials.TextToSpeech.SpeakAsync("Hello World 3");
-                 IsBusy2 = false;
-             });
             // Starts the three phrases together and clears IsBusy2 on the caller's synchronization
             // context once all of them finish.
             _ = Task.WhenAll(Xamarin.Essentials.TextToSpeech.SpeakAsync("Hello World 1"), Xamarin.Essentials.TextToSpeech.SpeakAsync("Hello World 2"), Xamarin.Essentials.TextToSpeech.SpeakAsync("Hello World 3"))

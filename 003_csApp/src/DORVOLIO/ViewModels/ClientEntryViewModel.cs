@@ -35,7 +35,7 @@ namespace DORVOLIO.ViewModels
             Navigation = navigation;
             Title = "客户详情";
             OneItem = oneItem;
-            OneItemClone = oneItem;
+            OneItemClone = oneItem.Clone();
             // ID 0 marks a client that is not yet saved on the server.
             if (OneItem.ID == 0)
             {//新记录
@@ -109,7 +109,10 @@ namespace DORVOLIO.ViewModels
         async private void 保存( )
         {
             // For a new client, a numeric result is taken as the ID the server assigned.
+            bool 新客户 = OneItem.ID == 0;
             string 添加结果 = await 全局Pos.客户添加或更新Async(OneItem);
+            // A photo taken before the first save is stored under the ID the save gave.
+            if (新客户 && OneItem.ID != 0 && 照片Stream != null) 保存并同步WPF(new FileInfo(Path.Combine(公共.FolderPathDSID, 子目录, OneItem.ID + ".jpg")), 照片Stream);
             if (OneItem.ID == 0 && CoreTools.IsNumeric(添加结果))
             {
                 OneItem.ID = int.Parse(添加结果);
@@ -209,14 +212,15 @@ namespace DORVOLIO.ViewModels
 
                 //必须设置   因为为了主UI线程不卡, 所以使用了异步框架，所以必须设置索引位置为最开始
                 memoryStream.Position = 0;
-                var imageSource = ImageSource.FromStream(( ) => memoryStream);
+                var imageSource = ImageSource.FromStream(( ) => new MemoryStream(memoryStream.ToArray()));
                 await Navigation.PushAsync(new PhotoDetailPage() { BindingContext = imageSource });
             }
         }
 
         async private void 保存并同步(Plugin.Media.Abstractions.MediaFile file)
         {
-            if (file == null)
+            // A new client (ID 0) has no file name yet; its photo is stored once it is saved.
+            if (file == null || OneItem.ID == 0)
             {
                 return;
             }
@@ -226,10 +230,10 @@ namespace DORVOLIO.ViewModels
             {
                 Directory.CreateDirectory(Path.Combine(公共.FolderPathDSID, 子目录));
             }
-            var stream = file.GetStream();
+            using var stream = file.GetStream();
             string photo1 = Path.Combine(公共.FolderPathDSID, 子目录, OneItem.ID.ToString() + ".jpg");
             // Create overwrites any earlier photo stored for this ID.
-            var fileStream = new FileStream(photo1, FileMode.Create);
+            using var fileStream = new FileStream(photo1, FileMode.Create);
             await stream.CopyToAsync(fileStream);
             fileStream.Close();
 
@@ -241,12 +245,12 @@ namespace DORVOLIO.ViewModels
         }
 
         /// <summary>
-        /// 仅WPF使用
+        /// 仅WPF使用, and for the photo of a new client once it is saved
         /// </summary>
         /// <param name="file"></param>
         async private void 保存并同步WPF(FileInfo file, Stream PhotoStream)
         {
-            if (file == null)
+            if (file == null || OneItem.ID == 0)
             {
                 return;
             }

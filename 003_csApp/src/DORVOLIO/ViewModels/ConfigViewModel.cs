@@ -22,7 +22,7 @@ namespace DORVOLIO.ViewModels
 
 
             OpenWebCommand = new Command(( ) =>
-             Launcher.CanOpenAsync(new Uri("https://xamarin.com/platform"))
+             Launcher.OpenAsync(new Uri("https://xamarin.com/platform"))
             );
 
             更新缓存Command = new Command(( ) =>
@@ -80,12 +80,15 @@ namespace DORVOLIO.ViewModels
             try
             {
                 // While IsBusy is set, 更新缓存 refuses to start another run. Logger clears it at
-                // progress 1.
+                // progress 1, and so does the end of the run.
                 公共.IsBusy = true;
+                公共.Syncprogress = 0;
                 SyncDropBox sync = new SyncDropBox();
                 sync.SyncEventLog += Logger;
                 sync.StartSyncDropBox(公共.FolderPath, 公共.appSetting.DSID, "", "/APP",
                     Device.RuntimePlatform == Device.Android, null, Startup.serviceProvider.GetRequiredService<DORVOLIO.Services.GlobalValue>().fsql_dropbox,null,true);
+                // The run has ended, also when it had no file to report.
+                公共.IsBusy = false;
             }
             catch (Exception)
             {

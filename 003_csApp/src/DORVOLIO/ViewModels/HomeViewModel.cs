@@ -356,8 +356,8 @@ namespace DORVOLIO.ViewModels
                     }
                     break;
                 case "商品卡":
-                    // Needs a ':' in the text; a bare "商品卡" makes sp[1] throw.
-                    msg = "扫码" + sp[1];
+                    // A bare "商品卡" has no code after the ':'.
+                    msg = "扫码" + (sp.Length > 1 ? sp[1] : "");
                     await ShowAlert(msg, "提示");
                     break;
                 default:
@@ -382,6 +382,7 @@ namespace DORVOLIO.ViewModels
             try
             {
                 公共.IsBusy = true;
+                公共.Syncprogress = 0;
 
                SyncDropBox sd = new SyncDropBox();
 
@@ -392,6 +393,8 @@ namespace DORVOLIO.ViewModels
                 sd.StartSyncDropBox(公共.FolderPath, 公共.appSetting.DSID, "", "/APP",
                     Device.RuntimePlatform == "Android", null,
                     csApp.Startup.serviceProvider.GetRequiredService<GlobalValue>().fsql_dropbox);
+                // The run has ended, also when it had no file to report.
+                公共.IsBusy = false;
             }
             catch (Exception)
             {
@@ -410,8 +413,7 @@ namespace DORVOLIO.ViewModels
             if (info.已处理 > 0)
                 公共.Syncprogress = (double)info.已处理 / (double)info.总文件;
             公共.SyncInfo = info.info;
-            // Busy clears only when progress is exactly 1; a failed sync that never reaches it
-            // leaves 更新缓存 blocked.
+            // Busy clears at progress 1, and at the latest when the run ends.
             if (公共.Syncprogress == 1)
             {
                 公共.IsBusy = false;

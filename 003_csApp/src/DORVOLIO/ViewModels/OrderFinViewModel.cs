@@ -112,13 +112,13 @@ namespace DORVOLIO.ViewModels
             else if (命令.Equals("FinishOrder"))
             {
                 全局Pos.销售ReplaceRemark(New_OrderID.ToString(), ContextOrder.备注);
-                // Cancelling the sheet returns "取消", which still reaches the confirm dialog and
-                // the receipt print before the switch returns.
+                // Cancelling or dismissing the sheet leaves the order as it is.
                 var action = await Application.Current.MainPage.DisplayActionSheet(
                     "收款方式",
                     "取消",
                     null,
                     "现金", "刷卡", "转账", "其他","欠款");
+                if (action == null || action == "取消") return;
                 if (await Application.Current.MainPage.DisplayAlert(
                     "确认收款方式", action, "确定", "取消"))
                 {

@@ -53,7 +53,7 @@ namespace DORVOLIO.ViewModels
             Navigation = navigation;
 			
 			ContextOrder = contextOrder;
-            Title = ContextOrder.客户ID.Equals("1") ? "开单" : (PriceTypeStr() + ContextOrder.客户名称);
+            Title = ContextOrder.客户ID.Equals("0") ? "开单" : (PriceTypeStr() + ContextOrder.客户名称);
             单据头按钮 = new Command(() => 单据头切换());
             确认单据按钮 = new Command(() => 确认单据());
 

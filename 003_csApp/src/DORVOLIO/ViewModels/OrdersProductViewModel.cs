@@ -92,7 +92,7 @@ namespace DORVOLIO.ViewModels
                 //	Decrement
                 case "-":
                     if (quantity == 0) return;
-                    quantity -= SQL_Step;
+                    quantity = Math.Max(quantity - SQL_Step, 0);
                     break;
                 case "+":
                     quantity += SQL_Step;
@@ -111,6 +111,8 @@ namespace DORVOLIO.ViewModels
                 if (tstr.Equals("自定价格"))
                 {
                     tstr = await Application.Current.MainPage.DisplayPromptAsync("自定价格", null, "OK", "Cancel", OneItem.价格.ToString("N2"), -1, Keyboard.Numeric);
+                    // A cancelled prompt or a text that is no number keeps the line's price.
+                    if (!Core.Tools.IsNumeric(tstr)) tstr = OneItem.价格.ToString("N2");
                     // 保存 uses the typed price, also when the early return below keeps it.
                     selectedPrice = tstr;
                 }
@@ -121,7 +123,7 @@ namespace DORVOLIO.ViewModels
                 //	当价格没变  或者数量为0的时候 直接return;
                 if (SQL_UnitPrice == OneItem.价格 || OneItem.数量 == 0) return;
 
-                string SQL_ = $"Select  sum(Quantity) As QuantityTotal  FROM [Order Details] where OrderID={SQL_OrderID} And  BarCode = N'{SQL_BarCode}' and UnitPrice={SQL_UnitPrice}";
+                string SQL_ = FormattableString.Invariant($"Select  sum(Quantity) As QuantityTotal  FROM [Order Details] where OrderID={SQL_OrderID} And  BarCode = N'{SQL_BarCode}' and UnitPrice={SQL_UnitPrice}");
                 string is_existProduct = 全局Pos.SQL_quiry1(SQL_, true);
                 if (is_existProduct.Length > 0)
                 {
@@ -130,15 +132,15 @@ namespace DORVOLIO.ViewModels
                     switch (result)
                     {
                         case "切换到存在的数量":
-                            OneItem.数量 = int.Parse(is_existProduct);
+                            OneItem.数量 = int.Parse(is_existProduct, System.Globalization.NumberStyles.AllowThousands);
                             break;
                         case "保持原价格":
                             SelectedPrice = OneItem.价格.ToString("N2");
                             break;
                         case "改为选定价格":
                             {
-                                string SQL_CMD_4 = $"UPDATE [Order Details] SET UnitPrice={SQL_UnitPrice} " +
-                                    $"WHERE BarCode=N'{SQL_BarCode}' and OrderID={SQL_OrderID} and UnitPrice={OneItem.价格}";
+                                string SQL_CMD_4 = FormattableString.Invariant($"UPDATE [Order Details] SET UnitPrice={SQL_UnitPrice} ") +
+                                    FormattableString.Invariant($"WHERE BarCode=N'{SQL_BarCode}' and OrderID={SQL_OrderID} and UnitPrice={OneItem.价格}");
                                 全局Pos.SQL_quiry1(SQL_CMD_4, false);
                                 OneItem.价格 = SQL_UnitPrice;
                                 MessagingCenter.Send(this, MsgType.Refresh.ToString());
@@ -162,8 +164,8 @@ namespace DORVOLIO.ViewModels
                             break;
                         case "改为选定价格":
                             {
-                                string SQL_CMD_4 = $"UPDATE [Order Details] SET UnitPrice={SQL_UnitPrice} " +
-                                    $"WHERE BarCode=N'{SQL_BarCode}' and OrderID={SQL_OrderID} and UnitPrice={OneItem.价格}";
+                                string SQL_CMD_4 = FormattableString.Invariant($"UPDATE [Order Details] SET UnitPrice={SQL_UnitPrice} ") +
+                                    FormattableString.Invariant($"WHERE BarCode=N'{SQL_BarCode}' and OrderID={SQL_OrderID} and UnitPrice={OneItem.价格}");
                                 全局Pos.SQL_quiry1(SQL_CMD_4, false);
                                 OneItem.价格 = SQL_UnitPrice;
                                 MessagingCenter.Send(this, MsgType.Refresh.ToString());
@@ -204,7 +206,7 @@ namespace DORVOLIO.ViewModels
                     fs.CopyTo(ms);
                 }
                 ms.Position = 0;
-                var source = ImageSource.FromStream(() => ms);
+                var source = ImageSource.FromStream(() => new MemoryStream(ms.ToArray()));
                 await Navigation.PushAsync(new PhotoDetailPage()
                 {
                     BindingContext = source

@@ -107,7 +107,8 @@ namespace DORVOLIO.ViewModels
                 return;
             }
 
-            保存();
+            // Stored first, so the count's purchase finds the product; the page stays open.
+            await 全局Pos.商品添加或更新Async(OneItem);
 
             //直接盘点 还是 叠加作为盘点值
             var result_ = await Application.Current.MainPage.DisplayActionSheet($"确认盘点库存为指定数量({newStock})? \r\n(原始库存:{OneItem.库存:N0})", "取消", null, $"盘点", $"追加 ( + {newStock} = {OneItem.库存 + float.Parse(newStock)  })", "取消");
@@ -155,6 +156,8 @@ namespace DORVOLIO.ViewModels
 
                         OneItem.库存 = stock;
                         await Application.Current.MainPage.DisplayAlert($"{strPanDian}成功", msg, "确定");
+                        // Saved and closed once the count is done.
+                        保存();
                     }
                 }
 
@@ -214,7 +217,7 @@ namespace DORVOLIO.ViewModels
                     fs.CopyTo(ms);
                 }
                 ms.Position = 0;
-                var source = ImageSource.FromStream(() => ms);
+                var source = ImageSource.FromStream(() => new MemoryStream(ms.ToArray()));
                 await Navigation.PushAsync(new PhotoDetailPage()
                 {
                     BindingContext = source
@@ -232,7 +235,7 @@ namespace DORVOLIO.ViewModels
                 Directory.CreateDirectory(Path.Combine(公共.FolderPathDSID, 子目录));
             }
             OneItem.图片 = file.Path;
-            var stream = file.GetStream();
+            using var stream = file.GetStream();
             string photo = Path.Combine(公共.FolderPathDSID, 子目录, OneItem.编号 + ".jpg");
 
             using (var fs = new FileStream(photo, FileMode.Create))

@@ -96,7 +96,7 @@ namespace DORVOLIO.ViewModels
             {
                 if (sender.Navigation != Navigation) return;
                 MessagingCenter.Unsubscribe<ListViewItemTappedBehavior, Products>(this, MsgType.ItemTapped.ToString());
-                MessagingCenter.Unsubscribe<ProductEntryViewModel>(this, MsgType.EditProduct.ToString());
+                MessagingCenter.Unsubscribe<ProductEntryViewModel, Products>(this, MsgType.EditProduct.ToString());
                 MessagingCenter.Unsubscribe<csApp.Views.ProductsPage>(this, MsgType.注销.ToString());
             });
         }

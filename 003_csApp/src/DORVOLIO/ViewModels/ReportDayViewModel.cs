@@ -82,9 +82,11 @@ namespace DORVOLIO.ViewModels
             }
         }
 
+        private bool 再查;
         private async void 初始化()
         {
-            if (IsRefreshing) { return; }
+            // A search asked for while one runs is run once that one ends.
+            if (IsRefreshing) { 再查 = true; return; }
             IsRefreshing = true;
             try
             {
@@ -106,6 +108,7 @@ namespace DORVOLIO.ViewModels
 
             // Set after the finally block, so it stays false if the first query throws.
             已初始化 = true;
+            if (再查) { 再查 = false; 初始化(); }
         }
 
         public override string 扫描结果

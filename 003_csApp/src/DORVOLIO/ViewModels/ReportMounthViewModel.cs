@@ -71,9 +71,11 @@ namespace DORVOLIO.ViewModels
             }
         }
 
+        private bool 再查;
         private async void 初始化()
         {
-            if (IsRefreshing) { return; }
+            // A search asked for while one runs is run once that one ends.
+            if (IsRefreshing) { 再查 = true; return; }
             IsRefreshing = true;
             try
             {
@@ -93,6 +95,7 @@ namespace DORVOLIO.ViewModels
             {
                 IsRefreshing = false;
             }
+            if (再查) { 再查 = false; 初始化(); }
         }
 
         public override string 扫描结果

@@ -41,12 +41,8 @@ namespace DORVOLIO.ViewModels
             SearchResults = await 全局Pos.商品查询Async(query, false, "");
         });
 
-        /// <summary>
-        /// These setters raise no change notification, so bound views do not update when the values
-        /// change.
-        /// </summary>
-        public List<Products> SearchResults { get => searchResults; set => searchResults = value; }
-        public string SearchTxt { get => searchTxt; set => searchTxt = value; }
+        public List<Products> SearchResults { get => searchResults; set => SetProperty(ref searchResults, value); }
+        public string SearchTxt { get => searchTxt; set => SetProperty(ref searchTxt, value); }
         #endregion
 
 
@@ -88,14 +84,15 @@ namespace DORVOLIO.ViewModels
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         Navigation.PopModalAsync(true);
-                        // The scanned text is trimmed and upper-cased before being stored.
-                        searchTxt = result.Text.ToUpper().Trim();
+                        // The scanned text is trimmed and upper-cased, shown and searched.
+                        SearchTxt = result.Text.ToUpper().Trim();
+                        PerformSearch.Execute(SearchTxt);
                     });
                 };
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await Application.Current.MainPage.DisplayAlert("ERROR", "Opening ZXing Failed: " + ex, "OK");
             }
 
         }

@@ -95,8 +95,8 @@ namespace DORVOLIO.ViewModels
         }
 
         /// <summary>
-        /// Every non-null change runs a query, once per keystroke; a query already in progress
-        /// makes the new one return at once.
+        /// Every non-null change runs a query, once per keystroke; a change made while a query
+        /// runs is searched once that query ends.
         /// </summary>
         public override string SearchText
         {
@@ -113,24 +113,30 @@ namespace DORVOLIO.ViewModels
         }
 
 
+        private bool 再查;
         public override async void 搜索( )
         {
-            if (IsRefreshing) { return; }
+            if (IsRefreshing) { 再查 = true; return; }
             IsRefreshing = true;
 
+            try
+            {
+                // An empty or null search text lists all suppliers; otherwise matches company names
+                // containing the text.
+                var 列表 = await _fsql.Select<SuppliersLite>()
+                                    .WhereIf(SearchText != null && SearchText != "",
+                                               a => a.CompanyName.Contains(SearchText)).ToListAsync();
 
-            // An empty or null search text lists all suppliers; otherwise matches company names
-            // containing the text.
-            var 列表 = await _fsql.Select<SuppliersLite>()
-                                .WhereIf(SearchText != null && SearchText != "",
-                                           a => a.CompanyName.Contains(SearchText)).ToListAsync();
+                SuppliersList = 列表;
 
-            SuppliersList = 列表;
-
-            Console.WriteLine("搜索结果 : " + SuppliersList.Count.ToString());
-            // Not reset in a finally block, so a failed query leaves IsRefreshing true and blocks
-            // later searches.
-            IsRefreshing = false;
+                Console.WriteLine("搜索结果 : " + SuppliersList.Count.ToString());
+            }
+            finally
+            {
+                // Reset in a finally block, so a failed query does not block later searches.
+                IsRefreshing = false;
+            }
+            if (再查) { 再查 = false; 搜索(); }
         }
         /// <summary>
         /// 用户按下关闭Popup
@@ -193,10 +199,10 @@ namespace DORVOLIO.ViewModels
         }
 
 
-        public void 打开新窗口0()
+        public async void 打开新窗口0()
         {
-            // Navigation is started on a worker thread and is not awaited.
-            Task.Run( () => 打开新窗口());
+            // Navigation runs on the thread that selected the supplier, the main thread.
+            await 打开新窗口();
         }
         #region 打开新窗口
 

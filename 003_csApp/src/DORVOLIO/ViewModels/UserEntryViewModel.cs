@@ -210,7 +210,7 @@ namespace DORVOLIO.ViewModels
                     fileStream.CopyTo(memoryStream);
                 }
                 memoryStream.Position = 0;
-                var s = ImageSource.FromStream(() => memoryStream);
+                var s = ImageSource.FromStream(() => new MemoryStream(memoryStream.ToArray()));
                 await Navigation.PushAsync(new PhotoDetailPage { BindingContext = s });
             }
         }
@@ -222,9 +222,9 @@ namespace DORVOLIO.ViewModels
             {
                 Directory.CreateDirectory(Path.Combine(公共.FolderPathDSID, 子目录));
             }
-            Stream s = file.GetStream();
+            using Stream s = file.GetStream();
             var photo = Path.Combine(公共.FolderPathDSID, 子目录, this.OneItem.User.ID.ToString() + ".jpg");
-            var fs = new FileStream(photo, FileMode.Create);
+            using var fs = new FileStream(photo, FileMode.Create);
             await s.CopyToAsync(fs);
             fs.Close();
             var fsql = Startup.serviceProvider.GetRequiredService<GlobalValue>().fsql_dropbox;

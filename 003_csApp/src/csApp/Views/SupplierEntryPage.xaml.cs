@@ -54,10 +54,9 @@ namespace csApp.Views
             }
             else
             {
-                // ToOneAsync yields null when no row matches, and the SupplierID check below would
-                // then throw on a null Supplierinfo.
+                // ToOneAsync yields null when no row matches; the supplier is then taken as new.
                 var info = await _fsql.Select<Suppliers>().Where(a => a.SupplierID == SupplierID).ToOneAsync();
-                Supplierinfo = info;
+                Supplierinfo = info ?? new Suppliers();
             }
             // A record still at ID 0 has never been stored, so both buttons say save-and-return.
             if (Supplierinfo.SupplierID == 0)
@@ -212,19 +211,16 @@ namespace csApp.Views
                     // left as it was.
                     if (photo == null)  //photo如果为空，说明上次拍照未成功
                         return;
-                    // The factory may run more than once, so each call opens a new stream instead
-                    // of reusing one that has already been read.
+                    // The picture is read once and the media file disposed; the factory may run
+                    // more than once, so each call gets a new stream over the picture's bytes.
+                    byte[] 图像;
+                    using (riderPhotoStream = photo.GetStream())
+                        图像 = DORVOLIO.Core.Tools.StreamToBytes(riderPhotoStream);
+                    photo.Dispose();
                     PhotoImage.Source = ImageSource.FromStream(() =>
                     {
-                        riderPhotoStream = photo.GetStream();
-                        return riderPhotoStream;
+                        return new MemoryStream(图像);
                     });
-
-                    // This second stream is read separately from the one used for display, and the
-                    // media file is disposed afterwards.
-                    riderPhotoStream = photo.GetStream();
-                    DORVOLIO.Core.Tools.StreamToBytes(riderPhotoStream);
-                    photo.Dispose();
                 }
                 else
                 {
@@ -238,15 +234,14 @@ namespace csApp.Views
                     });
                     if (pickPhotoAns == null)  //photo如果为空，说明上次拍照未成功
                         return;
+                    byte[] 图像;
+                    using (riderPhotoStream = pickPhotoAns.GetStream())
+                        图像 = DORVOLIO.Core.Tools.StreamToBytes(riderPhotoStream);
+                    pickPhotoAns.Dispose();
                     PhotoImage.Source = ImageSource.FromStream(() =>
                     {
-                        riderPhotoStream = pickPhotoAns.GetStream();
-                        return riderPhotoStream;
+                        return new MemoryStream(图像);
                     });
-
-                    riderPhotoStream = pickPhotoAns.GetStream();
-                    DORVOLIO.Core.Tools.StreamToBytes(riderPhotoStream);
-                    pickPhotoAns.Dispose();
                 }
             }
             else

@@ -51,6 +51,8 @@ namespace csApp.Views
         protected void DisposeBindingContext()
         {
             this.BindingContext = null;
+            // A page that has left gets no more messages and opens no more entry pages.
+            Messenger.Default.Unregister(this);
             // Sent after BindingContext is cleared, so listeners for the 注销 message act once this
             // page no longer holds its view model.
             MessagingCenter.Send(this, MsgType.注销.ToString());
