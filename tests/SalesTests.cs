@@ -139,6 +139,14 @@ namespace Tests
             Save("L2", "自定价格", "3"); // the price prompt cancelled: the line keeps its price
             var lines = start.Query("SELECT BarCode, UnitPrice, Quantity, Discount FROM [Order Details] WHERE OrderID = @p0 ORDER BY BarCode", vm.New_OrderID);
             Assert.Equal(new[] { "L1 2.5 3 10", "L2 2.6 3 0" }, lines.Rows.Cast<DataRow>().Select(r => string.Join(" ", r.ItemArray)));
+
+            // Another price at which the order already holds 1000: that quantity can be taken.
+            start.Exec("INSERT INTO [Order Details] (OrderID, ProductID, BarCode, ProductName, UnitPrice, Quantity) SELECT @p0, ProductID, BarCode, ProductName, 3, 1000 FROM Products WHERE BarCode = 'L1'", vm.New_OrderID);
+            orders.CurrentPage.FindByName<ListView>("listViewOrdersList").NotifyRowTapped(vm.Items.FindIndex(i => i.条码 == "L1"), null);
+            var l1 = (OrdersProductViewModel)Top<OrdersProductEntryPage>(orders).BindingContext;
+            HeadlessPlatform.Answers.Enqueue("切换到存在的数量");
+            l1.SelectedPrice = 3.ToString("N2");
+            Assert.True(AppStart.Wait(() => l1.OneItem.数量 == 1000 || HeadlessPlatform.MainThread.Errors.Count > 0));
             Assert.Empty(HeadlessPlatform.MainThread.Errors);
         }
 
