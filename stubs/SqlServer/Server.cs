@@ -1,6 +1,6 @@
 // Stand-in for Microsoft SQL Server: a TDS listener on 127.0.0.1 whose databases are SQLite files,
 // one a database name, each new one made from the project's schema script
-// (001_DORVOLIO/sql/schema.sql, copied beside this assembly).
+// (DORVOLIO/sql/schema.sql, copied beside this assembly).
 using System;
 using System.Collections.Generic;
 using System.IO;
