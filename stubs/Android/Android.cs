@@ -123,14 +123,3 @@ namespace Android.Runtime
         public static void UpdateIdValues() { }
     }
 }
-
-// Imported by IPAddressManager.cs; nothing in them is called.
-namespace Android.Net.Wifi
-{
-    public class WifiManager { }
-}
-
-namespace Android.Telephony
-{
-    public class TelephonyManager { }
-}

@@ -3,9 +3,7 @@ using System.Net;
 using System.Net.NetworkInformation;
 using Android.App;
 using Android.Content;
-using Android.Net.Wifi;
 using Android.Provider;
-using Android.Telephony;
 using DORVOLIO.Services;
 
 [assembly: Xamarin.Forms.Dependency(typeof(csApp.Droid.DependencyServices.IPAddressManager))]
@@ -18,17 +16,17 @@ namespace csApp.Droid.DependencyServices
         {
             // The host name resolves to loopback on a device, so the addresses come from the
             // interfaces that are up and not loopback.
-            var ipEntry = NetworkInterface.GetAllNetworkInterfaces()
+            var addresses = NetworkInterface.GetAllNetworkInterfaces()
                 .Where(nic => nic.OperationalStatus == OperationalStatus.Up && nic.NetworkInterfaceType != NetworkInterfaceType.Loopback)
                 .SelectMany(nic => nic.GetIPProperties().UnicastAddresses).Select(a => a.Address)
                 .Where(ip => ip.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).ToArray();
 
             // Only the first such IPv4 address is returned; null when there is none.
-            if(ipEntry != null && ipEntry.Length > 0 && ipEntry[0] != null)
+            if(addresses != null && addresses.Length > 0 && addresses[0] != null)
             {
-                return ipEntry[0].ToString();
+                return addresses[0].ToString();
             }
-             else
+            else
             {
                 return null;
             }
