@@ -1,8 +1,5 @@
-using csApp.Droid.system;
-using csApp.Droid.Tools;
 using System;
 using System.IO;
-using Xamarin.Essentials;
 using Android.OS;
 using Android.App;
 using Android.Content;
@@ -21,7 +18,7 @@ namespace csApp.Droid.Tools
             if (Android.OS.Environment.MediaMounted.Equals(Android.OS.Environment.ExternalStorageState))
             {
 
-                return Android.OS.Environment.ExternalStorageDirectory.AbsolutePath.ToString();
+                return Android.OS.Environment.ExternalStorageDirectory.AbsolutePath;
             }
 
             else
@@ -39,7 +36,7 @@ namespace csApp.Droid.Tools
                 return System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
         }
 
-        public string SaveCountAsync(string msg)
+        public string SaveCount(string msg)
         {
 
             // File.CreateText replaces any existing count.txt, so only the latest count is kept.
@@ -59,8 +56,7 @@ namespace csApp.Droid.Tools
             intent.AddFlags(ActivityFlags.NewTask);
             intent.AddFlags(ActivityFlags.MultipleTask);
 
-            var activity = Android.App.Application.Context;
-            activity.StartActivity(intent);
+            Android.App.Application.Context.StartActivity(intent);
         }
 
         /// <summary>Android has no file dialog; the gallery is used instead.</summary>

@@ -9,23 +9,24 @@ namespace csApp.Droid.system
         /// Each Get returns the second argument as the default when no value is stored under the
         /// key.
         /// </summary>
-        public string Get(string v1, string v2)
+        public string Get(string key, string defaultValue)
         {
-            return Xamarin.Essentials.Preferences.Get(v1,v2);
+            return Xamarin.Essentials.Preferences.Get(key, defaultValue);
         }
 
-        public bool Get(string v1, bool v2)
+        public bool Get(string key, bool defaultValue)
         {
-            return Xamarin.Essentials.Preferences.Get(v1, v2);
+            return Xamarin.Essentials.Preferences.Get(key, defaultValue);
         }
 
-        public void Set(string v1, string v2)
+        public void Set(string key, string value)
         {
-            Xamarin.Essentials.Preferences.Set(v1, v2);        }
+            Xamarin.Essentials.Preferences.Set(key, value);
+        }
 
-        public void Set(string v1, bool v2)
+        public void Set(string key, bool value)
         {
-            Xamarin.Essentials.Preferences.Set(v1, v2);
+            Xamarin.Essentials.Preferences.Set(key, value);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace csApp
     {
         string ExternalStorageDirectory();
         string DirectoryDocuments();
-        string SaveCountAsync(string msg);
+        string SaveCount(string msg);
         void OpenSettings();
         /// <summary>Lets the user pick a file and returns its path, or null (desktop only).</summary>
         string openFileDialog();

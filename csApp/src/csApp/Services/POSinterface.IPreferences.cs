@@ -2,12 +2,12 @@ namespace DORVOLIO.Services
 {
     public interface IPreferences
     {
-        string Get(string v1, string v2);
+        string Get(string key, string defaultValue);
 
-        bool Get(string v1, bool v2);
+        bool Get(string key, bool defaultValue);
 
-        void Set(string v1, string v2);
+        void Set(string key, string value);
 
-        void Set(string v1, bool v2);
+        void Set(string key, bool value);
     }
 }
