@@ -26,7 +26,7 @@ namespace ColorFilters
             else
             {
                 // Example: h=210 and s=0.5 give distance 10, so delta = 0.02.
-                delta = 0.2 * 1.0 / distance;
+                delta = 0.2 / distance;
             }
             // The result is capped at 1.0; the example above gives saturation 0.52.
             double saturation = (s + delta > 1.0) ? 1.0 : s + delta;

@@ -9,6 +9,6 @@ namespace FSLib
     {
         string FilterName { get; }
         string Description { get; }
-        string Compute(int[] p0);
+        string Compute(int[] arr);
     }
 }

@@ -7,6 +7,6 @@ namespace FSLib
     {
         string FilterName { get; }
         string Description { get; }
-        int[,] Compute(int[,] p0);
+        int[,] Compute(int[,] mat);
     }
 }

@@ -9,6 +9,6 @@ namespace FSLib
     {
         string FilterName { get; }
         string Description { get; }
-        byte[,,] Compute(byte[,,] p0);
+        byte[,,] Compute(byte[,,] mat);
     }
 }

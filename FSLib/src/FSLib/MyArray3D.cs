@@ -10,13 +10,11 @@ namespace FSLib
         /// </summary>
         public static byte[,,] zeroSetB(byte[, ,] ad)
         {
-            int num = 0;
-            for (int a = ad.GetLength(0) - 1; num <= a; num++)
+            for (int i = 0; i <= ad.GetLength(0) - 1; i++)
             {
-                int num2 = 0;
-                for (int b = ad.GetLength(1) - 1; num2 <= b; num2++)
+                for (int j = 0; j <= ad.GetLength(1) - 1; j++)
                 {
-                    ad[num, num2, 0] = 0;
+                    ad[i, j, 0] = 0;
                 }
             }
             return ad;
@@ -27,13 +25,11 @@ namespace FSLib
         /// </summary>
         public static byte[,,] zeroSetG(byte[, ,] ad)
         {
-            int num = 0;
-            for (int a = ad.GetLength(0) - 1; num <= a; num++)
+            for (int i = 0; i <= ad.GetLength(0) - 1; i++)
             {
-                int num2 = 0;
-                for (int b = ad.GetLength(1) - 1; num2 <= b; num2++)
+                for (int j = 0; j <= ad.GetLength(1) - 1; j++)
                 {
-                    ad[num, num2, 1] = 0;
+                    ad[i, j, 1] = 0;
                 }
             }
             return ad;
@@ -44,13 +40,11 @@ namespace FSLib
         /// </summary>
         public static byte[,,] zeroSetR(byte[, ,] ad)
         {
-            int num = 0;
-            for (int a = ad.GetLength(0) - 1; num <= a; num++)
+            for (int i = 0; i <= ad.GetLength(0) - 1; i++)
             {
-                int num2 = 0;
-                for (int b = ad.GetLength(1) - 1; num2 <= b; num2++)
+                for (int j = 0; j <= ad.GetLength(1) - 1; j++)
                 {
-                    ad[num, num2, 2] = 0;
+                    ad[i, j, 2] = 0;
                 }
             }
             return ad;
