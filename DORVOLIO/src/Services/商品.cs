@@ -41,7 +41,7 @@ namespace DORVOLIO.Services
                         QuantityPerUnit2nd = Convert.ToInt32(R["QuantityPerUnit2nd"].ToString()),
                         CategoryID = Convert.ToInt32(R["CategoryID"].ToString()),
                         MarketingNO = Convert.ToInt32(R["MarketingNO"].ToString()),
-                        Image = R["Image"] == null ? null : R["Image"] as byte[],
+                        Image = R["Image"] as byte[],
                         StorageLocation = R["StorageLocation"].ToString(),
                         Tax = Convert.ToDouble(R["Tax"].ToString()),
 
@@ -63,14 +63,14 @@ namespace DORVOLIO.Services
             {
                 try
                 {
-                    var Products = new ProductsImage
+                    var productsImage = new ProductsImage
                     {
                         ID = Convert.ToInt32(R["ID"].ToString()),
                         图片 = R["图片"].ToString(),
-                        Image = R["Image"] == null ? null : R["Image"] as byte[],
+                        Image = R["Image"] as byte[],
 
                     };
-                    listitems.Add(Products);
+                    listitems.Add(productsImage);
                 }
                 catch (Exception ex)
                 {
@@ -83,7 +83,7 @@ namespace DORVOLIO.Services
         public static List<Products> 查询(string 查询文字, bool ImageSaveToDB , string 附加条件 = "")
         {
             string s = "";
-            string 商品图片路径 = (string)Session.PhotoServer;
+            string 商品图片路径 = Session.PhotoServer;
             if (查询文字 != "**")
             {
                 if (查询文字.Length > 0)
@@ -131,7 +131,7 @@ ORDER BY DATALENGTH(Products.UserCode),Products.UserCode", 指定格式.商品�
         }
         public static List<ProductsImage > 获取商品图片(int ID = 0, bool ImageSaveToDB = false, string savefilepath = null)
         {
-            string apseestatic = (string)Session.PhotoServer;
+            string apseestatic = Session.PhotoServer;
 
             List<ProductsImage> 查询 =  (List<ProductsImage>)数据连接.查询(@"
 select

@@ -1,5 +1,4 @@
 using DORVOLIO.Core;
-using DORVOLIO.vb.Login;
 using System;
 using System.Collections.Generic;
 
@@ -39,7 +38,7 @@ SELECT CustomerID as ID
                         VIP卡号 = R["VIP卡号"].ToString(),
                         备注 = R["备注"].ToString(),
                         最后消费日期 =(DORVOLIO.Core.Tools.IsDate(R["最后消费日期"].ToString())? Convert.ToDateTime(R["最后消费日期"].ToString()) : Convert.ToDateTime("1900-1-1")),
-                        Picture =R["Picture"] == null? null: R["Picture"] as byte[],          
+                        Picture =R["Picture"] as byte[],          
                     };
                     listitems.Add(Clients);
                 }
@@ -59,8 +58,6 @@ SELECT CustomerID as ID
         public static List<Models.Clients> 查询(string 查询文字, string ClientID = "", bool ImageSaveToDB = false, string 附加条件 = "")
         {
             string s = "";
-            string 商品图片路径 = (string)Session.PhotoServer;
-
             if (查询文字 != "**")
             {
                 if (查询文字.Length > 0)

@@ -1,5 +1,4 @@
 using DORVOLIO.Core;
-using DORVOLIO.vb.Login;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -183,8 +182,6 @@ FROM Orders
             string datestr = "BETWEEN '" + Tools.ConvDate(Date1) + " 0:0:0' AND '" + Tools.ConvDate(Date2) + " 23:59:59'";
             string whereq = "WHERE (Orders.OrderDate " + datestr + ") ";
 
-            string 商品图片路径 = (string)Session.PhotoServer;
-
             if (查询条件.Length > 0)
             {
                 whereq = whereq + " " + 查询条件 + " ";
@@ -199,8 +196,6 @@ FROM Orders
         {
             string datestr = "BETWEEN '" + Tools.ConvDate(Date1) + " 0:0:0' AND '" + Tools.ConvDate(Date2) + " 23:59:59'";
             string whereq = "WHERE (Orders.OrderDate " + datestr + ") ";
-
-            string 商品图片路径 = (string)Session.PhotoServer;
 
             if (查询条件.Length > 0)
             {
@@ -217,16 +212,12 @@ FROM Orders
             string datestr = "BETWEEN '" + Tools.ConvDate(Date1) + " 0:0:0' AND '" + Tools.ConvDate(Date2) + " 23:59:59'";
             string whereq = "WHERE (Orders.OrderDate " + datestr + ") ";
 
-            string 商品图片路径 = (string)Session.PhotoServer;
-            
             return (List<Models.ReportsMounthApp>)DORVOLIO.vb.MsSQL.数据连接.查询(@"SELECT   CONVERT(varchar(100),DATEPART(yyyy, OrderDate)) + '-'+  CONVERT(varchar(100),DATEPART(m, OrderDate))  as 日期,  sum(SubTotal) as 营业额,  sum(Receivd) as 已收,  sum(SubTotal - Receivd) AS 未收, sum(Cash) as 现金,  sum(VISA) as VISA,  sum(PayOthers) as 其他,  sum(Bank) as 汇款   FROM Orders  " + whereq + " group by DATEPART(yyyy, OrderDate),DATEPART(m, OrderDate) Order by DATEPART(yyyy, OrderDate),DATEPART(m, OrderDate)", DORVOLIO.Core.Data.指定格式.月报表, "debug");
         }
         public static List<Models.OrderTotal> 日报表合计(DateTime Date1, DateTime Date2, string 查询条件 = "", string Group条件 = "")
         {
             string datestr = "BETWEEN '" + Tools.ConvDate(Date1) + " 0:0:0' AND '" + Tools.ConvDate(Date2) + " 23:59:59'";
             string whereq = "WHERE (Orders.OrderDate " + datestr + ") ";
-
-            string 商品图片路径 = (string)Session.PhotoServer;
 
             if (查询条件.Length > 0)
             {

@@ -24,7 +24,7 @@ namespace DORVOLIO.Services
                     Orders.Add(new Models.Order
                     {
                         OrderID = Convert.ToInt32(Rows["OrderID"].ToString()),
-                        日期 = Core.Tools.IsDate(Rows["日期"].ToString()) == true ? Convert.ToDateTime(Rows["日期"].ToString()) : Convert.ToDateTime("1900-1-1"),
+                        日期 = Core.Tools.IsDate(Rows["日期"].ToString()) ? Convert.ToDateTime(Rows["日期"].ToString()) : Convert.ToDateTime("1900-1-1"),
                         客户ID = Rows["客户ID"].ToString(),
                         客户名称 = Rows["客户名称"].ToString(),
                         电话 = Rows["电话"].ToString(),
@@ -33,7 +33,7 @@ namespace DORVOLIO.Services
                         消费合计 = Rows["消费合计"] == DBNull.Value ? 0 : Convert.ToDouble(Rows["消费合计"].ToString()),
                         价格方式 = Rows["价格方式"].ToString(),
                         VIP卡号 = Rows["VIP卡号"].ToString(),
-                        最后消费日期 = Core.Tools.IsDate(Rows["最后消费日期"].ToString()) == true ? Convert.ToDateTime(Rows["最后消费日期"].ToString()) : Convert.ToDateTime("1900-1-1"),
+                        最后消费日期 = Core.Tools.IsDate(Rows["最后消费日期"].ToString()) ? Convert.ToDateTime(Rows["最后消费日期"].ToString()) : Convert.ToDateTime("1900-1-1"),
                         FacturaID = Rows["FacturaID"].ToString(),
                         AlbaranID = Rows["AlbaranID"].ToString(),
                         状态 = Rows["状态"].ToString(),
@@ -58,12 +58,12 @@ namespace DORVOLIO.Services
         }
         public static object Dt2销售表合计(DataTable dt)
         {
-            List<OrderTotal> Orders = new List<OrderTotal>();
+            List<OrderTotal> listitems = new List<OrderTotal>();
             foreach (DataRow Rows in dt.Rows)
             {
                 try
                 {
-                    Orders.Add(new OrderTotal
+                    listitems.Add(new OrderTotal
                     {
                         合计 = Rows["合计"] == DBNull.Value ? 0 : Convert.ToDouble(Rows["合计"].ToString()),
                         已收 = Rows["已收"] == DBNull.Value ? 0 : Convert.ToDouble(Rows["已收"].ToString()),
@@ -76,16 +76,16 @@ namespace DORVOLIO.Services
                 }
             }
 
-            return Orders;
+            return listitems;
         }
         public static object Dt2单据票脚(DataTable dt)
         {
-            List<OrderFoots> Orders = new List<OrderFoots>();
+            List<OrderFoots> listitems = new List<OrderFoots>();
             foreach (DataRow Rows in dt.Rows)
             {
                 try
                 {
-                    Orders.Add(new OrderFoots
+                    listitems.Add(new OrderFoots
                     {
                         合计 = Rows["合计"] == DBNull.Value ? 0 : Convert.ToDouble(Rows["合计"].ToString()),
                         包数量 = Rows["包数量"] == DBNull.Value ? 0 : Convert.ToSingle(Rows["包数量"].ToString()),
@@ -98,7 +98,7 @@ namespace DORVOLIO.Services
                 }
             }
 
-            return Orders;
+            return listitems;
         }
         public static object Dt2销售详表(DataTable dt)
         {
@@ -128,12 +128,12 @@ namespace DORVOLIO.Services
                         QuantityPerUnit2nd = Convert.ToInt32(Rows["QuantityPerUnit2nd"].ToString()),
                         数量 = Convert.ToSingle(Rows["数量"].ToString()),
                         图片 = Rows["图片"].ToString(),
-                        日期 = Core.Tools.IsDate(Rows["日期"].ToString()) == true ? Convert.ToDateTime(Rows["日期"].ToString()) : Convert.ToDateTime("1900-1-1"),
+                        日期 = Core.Tools.IsDate(Rows["日期"].ToString()) ? Convert.ToDateTime(Rows["日期"].ToString()) : Convert.ToDateTime("1900-1-1"),
                         备注 = Rows["备注"].ToString(),
                         可编辑 = Convert.ToBoolean(Rows["可编辑"].ToString()),
                         CategoryID = Convert.ToInt32(Rows["CategoryID"].ToString()),
                         MarketingNO = Convert.ToInt32(Rows["MarketingNO"].ToString()),
-                        Image = Rows["Image"] == null ? null : Rows["Image"] as byte[],
+                        Image = Rows["Image"] as byte[],
 
                     });
                 }
