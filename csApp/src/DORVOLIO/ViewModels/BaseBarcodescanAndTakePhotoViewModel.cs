@@ -88,12 +88,12 @@ namespace DORVOLIO.ViewModels
         #endregion Event 扫描
 
         #region 照片Event
-        public delegate void PictureHandler(Stream riderPhotoStream, ImageSource 照片);
+        public delegate void PictureHandler(Stream photoStream, ImageSource 照片);
 
         public event PictureHandler PictureEvent;
-        protected void OnPictureEvent(Stream riderPhotoStream, ImageSource 照片)
+        protected void OnPictureEvent(Stream photoStream, ImageSource 照片)
         {
-            PictureEvent?.Invoke(riderPhotoStream, 照片);
+            PictureEvent?.Invoke(photoStream, 照片);
         }
 
         #endregion 照片Event

@@ -13,7 +13,7 @@ namespace DORVOLIO.ViewModels
 {
     public class BaseViewModel : INotifyPropertyChanged
     {
-        bool isBusy = false;
+        bool isRefreshing = false;
         bool isBusy2 = false;
         public IFreeSql _fsql;
         public bool _reset = false;
@@ -45,8 +45,8 @@ namespace DORVOLIO.ViewModels
 
         public bool IsRefreshing
         {
-            get => isBusy;
-            set { SetProperty(ref isBusy, value); }
+            get => isRefreshing;
+            set { SetProperty(ref isRefreshing, value); }
         }
 
         public bool IsBusy2

@@ -1,7 +1,7 @@
 namespace DORVOLIO.ViewModels
 {
-          class cleanAll:Xamarin.Forms.ContentPage
-          {
+    class cleanAll:Xamarin.Forms.ContentPage
+    {
         protected override void OnParentSet()
         {
             base.OnParentSet();

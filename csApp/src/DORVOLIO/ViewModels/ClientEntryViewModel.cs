@@ -40,7 +40,6 @@ namespace DORVOLIO.ViewModels
             if (OneItem.ID == 0)
             {//新记录
                 保存BtnText = "保存并返回";
-                保存BtnText = "保存并返回";
             }
 
 

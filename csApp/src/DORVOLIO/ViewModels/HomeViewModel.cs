@@ -68,9 +68,6 @@ namespace DORVOLIO.ViewModels
             set { SetProperty(ref reportSelectPageIsVisible, value); }
         }
 
-        /// <summary>
-        /// Assigned twice in the constructor; the later assignment is the one kept.
-        /// </summary>
         public ICommand 更新缓存Command { get; }
         public ICommand 登录Command { get; }
         public ICommand NavigateCommand { get; private set; }
@@ -131,10 +128,10 @@ namespace DORVOLIO.ViewModels
                 MessagingCenter.Send(this, MsgType.Login.ToString());
             });
             NFC开启Command = new Command(()=> {
-                                         // On iOS the button always starts listening, because the
-                                         // label stays "NFC" there and can never be used as an
-                                         // on/off state.
-                                         if (NFCTxt.Equals(ALERT_TITLE) || Device.RuntimePlatform=="iOS")
+                // On iOS the button always starts listening, because the
+                // label stays "NFC" there and can never be used as an
+                // on/off state.
+                if (NFCTxt.Equals(ALERT_TITLE) || Device.RuntimePlatform=="iOS")
                 {
                     // Guard against adding the message handler twice, which would run each card
                     // read twice.
@@ -150,7 +147,6 @@ namespace DORVOLIO.ViewModels
                     NFCTxt = ALERT_TITLE;
                 }
             });
-            更新缓存Command = new Command(()=>更新缓存());
             if (公共.appSetting.Autologin)
                 登录();
             if (公共.appSetting.UseCache)
@@ -204,8 +200,7 @@ namespace DORVOLIO.ViewModels
         private void 跳转功能页(Type pageType)
         {
             UnsubscribeEvents();
-            var pp = (Page)Activator.CreateInstance(pageType);
-            Navigation.PushAsync(pp);
+            Navigation.PushAsync((Page)Activator.CreateInstance(pageType));
         }
         private void 跳转功能页2(Page page)
         {
@@ -221,10 +216,9 @@ namespace DORVOLIO.ViewModels
         {
             BtnUserText = "登录中...";
             IsRefreshing = true;
-            var uu = 连接.连接字符串2020(公共.appSetting.COREID);
             // Only the first entry returned for the configured id is used as the connection
             // string.
-            var 连接串 = uu[0];
+            var 连接串 = 连接.连接字符串2020(公共.appSetting.COREID)[0];
             await 全局Pos.用户登录(公共.appSetting.DSUser, 公共.appSetting.DSPassword, 连接串);
             if (公共.用户权限.已登录)
                 决策显示();
@@ -386,7 +380,7 @@ namespace DORVOLIO.ViewModels
 
                SyncDropBox sd = new SyncDropBox();
 
-                sd.SyncEventLog += new SyncDropBox.SyncLogHandler(Logger);
+                sd.SyncEventLog += Logger;
 
                 // The last argument is the FreeSql instance taken from the DI container; a missing
                 // GlobalValue registration throws here and reaches the permission handler below.
@@ -411,7 +405,7 @@ namespace DORVOLIO.ViewModels
             // Progress is updated only after at least one file is done, which also avoids dividing
             // 0 by 0; e.g. 3 of 12 gives 0.25.
             if (info.已处理 > 0)
-                公共.Syncprogress = (double)info.已处理 / (double)info.总文件;
+                公共.Syncprogress = (double)info.已处理 / info.总文件;
             公共.SyncInfo = info.info;
             // Busy clears at progress 1, and at the latest when the run ends.
             if (公共.Syncprogress == 1)

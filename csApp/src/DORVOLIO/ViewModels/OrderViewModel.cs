@@ -106,7 +106,7 @@ namespace DORVOLIO.ViewModels
             IsRefreshing = true;
             try
             {
-                string df = SearchText ?? "";
+                string searchwords = SearchText ?? "";
                 可编辑 = (ContextOrder.状态.Equals("服务中") || ContextOrder.状态.StartsWith("锁定中", StringComparison.OrdinalIgnoreCase));
 
                 string column = "";
@@ -119,7 +119,7 @@ namespace DORVOLIO.ViewModels
                     }
                 }
 
-                Items = await 全局Pos.销售商品查询Async(df, New_OrderID, 可编辑,false,column,PriceType());
+                Items = await 全局Pos.销售商品查询Async(searchwords, New_OrderID, 可编辑,false,column,PriceType());
             }
             finally
             {
@@ -204,8 +204,7 @@ namespace DORVOLIO.ViewModels
                 搜索();
 
                 //更新合计， 清算-票头的合计值更新，  刷新显示
-                Order tmp_Fin = await 全局Pos.销售单据合计(New_OrderID.ToString(),ContextOrder);
-                ContextOrder = tmp_Fin;
+                ContextOrder = await 全局Pos.销售单据合计(New_OrderID.ToString(),ContextOrder);
 
 
             });
@@ -253,8 +252,7 @@ namespace DORVOLIO.ViewModels
             await 全局Pos.销售单据结账(New_OrderID, false);
 
             刷新单据合计();
-            Order tmp_Fin = await 全局Pos.销售单据合计(New_OrderID.ToString(), ContextOrder);
-            ContextOrder = tmp_Fin;
+            ContextOrder = await 全局Pos.销售单据合计(New_OrderID.ToString(), ContextOrder);
         }
     }
 }

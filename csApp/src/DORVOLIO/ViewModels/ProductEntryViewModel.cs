@@ -136,10 +136,10 @@ namespace DORVOLIO.ViewModels
                 OneItem.库存 = stock;
 
                 string ID仓库 = "";
-                int SQL_3 = 1;
+                int SupplierID = 1;
                 {
                     //Purchase
-                    int New_PurcharseID = await 全局Pos.进货新建单号("仓库盘点", SQL_3, ID仓库, oPriceStr);
+                    int New_PurcharseID = await 全局Pos.进货新建单号("仓库盘点", SupplierID, ID仓库, oPriceStr);
                     //创建进货单号失败时
                     if (New_PurcharseID == 0)
                     {

@@ -51,14 +51,14 @@ namespace DORVOLIO.ViewModels
             ZXingScannerPage QRScanner;
             try
             {
-                MobileBarcodeScanningOptions pptobj = new MobileBarcodeScanningOptions
+                MobileBarcodeScanningOptions options = new MobileBarcodeScanningOptions
                 {
                     AutoRotate = false,
                     UseFrontCameraIfAvailable = false,
                     TryHarder = true
                 };
                 // Only these four formats are decoded.
-                pptobj.PossibleFormats = new List<ZXing.BarcodeFormat>()
+                options.PossibleFormats = new List<ZXing.BarcodeFormat>()
                         {
                             ZXing.BarcodeFormat.CODE_128,
                             ZXing.BarcodeFormat.QR_CODE,
@@ -66,12 +66,12 @@ namespace DORVOLIO.ViewModels
                             ZXing.BarcodeFormat.EAN_13
                         };
 
-                ZXingDefaultOverlay xz = new ZXingDefaultOverlay
+                ZXingDefaultOverlay overlay = new ZXingDefaultOverlay
                 {
                     TopText = "请扫描条码",
                     BottomText = "请对准红线,支持格式\r\nCode128,PDF417,QR,EAN8,EAN13."
                 };
-                QRScanner = new ZXingScannerPage(pptobj, xz);
+                QRScanner = new ZXingScannerPage(options, overlay);
                 await Navigation.PushModalAsync(QRScanner);
 
                 // The handler is attached after the modal page has been pushed.

@@ -123,11 +123,9 @@ namespace DORVOLIO.ViewModels
             {
                 // An empty or null search text lists all suppliers; otherwise matches company names
                 // containing the text.
-                var 列表 = await _fsql.Select<SuppliersLite>()
+                SuppliersList = await _fsql.Select<SuppliersLite>()
                                     .WhereIf(SearchText != null && SearchText != "",
                                                a => a.CompanyName.Contains(SearchText)).ToListAsync();
-
-                SuppliersList = 列表;
 
                 Console.WriteLine("搜索结果 : " + SuppliersList.Count.ToString());
             }
@@ -147,14 +145,14 @@ namespace DORVOLIO.ViewModels
         }
 
 
-        private void AddNewOrderline()
+        private void AddNewSupplier()
         {
             objSuppliersLite = new SuppliersLite();
             objSuppliersLite.SupplierID = 0;
             ShowPopup = true;
         }
 
-        private async Task SaveOrderline()
+        private async Task SaveSupplier()
         {
             ShowPopup = false;
             // Inserts when the key is new and updates otherwise, keyed by SupplierID.
@@ -162,13 +160,13 @@ namespace DORVOLIO.ViewModels
             搜索();
         }
 
-        private void EditOrderline(SuppliersLite weatherOrderline)
+        private void EditSupplier(SuppliersLite supplier)
         {
-            objSuppliersLite = weatherOrderline;
+            objSuppliersLite = supplier;
             ShowPopup = true;
         }
 
-        private async Task DeleteOrderline()
+        private async Task DeleteSupplier()
         {
             ShowPopup = false;
            await _fsql.Delete<SuppliersLite>().Where(objSuppliersLite).ExecuteAffrowsAsync();

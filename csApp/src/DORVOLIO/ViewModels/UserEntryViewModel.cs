@@ -105,9 +105,8 @@ namespace DORVOLIO.ViewModels
             else
             {
                 this.登录Btn = "登录中...";
-                 IsRefreshing = true;
-                var s = 连接.连接字符串2020(公共.appSetting.COREID);
-                var con = s[0];
+                IsRefreshing = true;
+                var con = 连接.连接字符串2020(公共.appSetting.COREID)[0];
 
                 全局Pos.SetConnectionString(con);
                 await 全局Pos.用户登录(username ?? 公共.appSetting.DSUser, password ?? 公共.appSetting.DSPassword, con);
@@ -400,6 +399,6 @@ namespace DORVOLIO.ViewModels
                 await ShowAlert(ex.Message);
             }
         }
+        #endregion
     }
-    #endregion
 }

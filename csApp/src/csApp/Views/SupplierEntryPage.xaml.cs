@@ -163,7 +163,7 @@ namespace csApp.Views
         }
         private async void CameraButton_Clicked()
         {
-            Stream riderPhotoStream;
+            Stream photoStream;
             if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
             {
                 await DisplayAlert("没摄像头怎么破", "也许你的摄像头飘走了?", "Ok");
@@ -214,8 +214,8 @@ namespace csApp.Views
                     // The picture is read once and the media file disposed; the factory may run
                     // more than once, so each call gets a new stream over the picture's bytes.
                     byte[] 图像;
-                    using (riderPhotoStream = photo.GetStream())
-                        图像 = DORVOLIO.Core.Tools.StreamToBytes(riderPhotoStream);
+                    using (photoStream = photo.GetStream())
+                        图像 = DORVOLIO.Core.Tools.StreamToBytes(photoStream);
                     photo.Dispose();
                     PhotoImage.Source = ImageSource.FromStream(() =>
                     {
@@ -235,8 +235,8 @@ namespace csApp.Views
                     if (pickPhotoAns == null)  //photo如果为空，说明上次拍照未成功
                         return;
                     byte[] 图像;
-                    using (riderPhotoStream = pickPhotoAns.GetStream())
-                        图像 = DORVOLIO.Core.Tools.StreamToBytes(riderPhotoStream);
+                    using (photoStream = pickPhotoAns.GetStream())
+                        图像 = DORVOLIO.Core.Tools.StreamToBytes(photoStream);
                     pickPhotoAns.Dispose();
                     PhotoImage.Source = ImageSource.FromStream(() =>
                     {
