@@ -25,7 +25,7 @@ namespace csApp.Views
             InitializeComponent();
 
             // Three senders share the Authent message: this one only rebuilds the menu, while the
-            // two below also open page 0.
+            // two below also open the home page.
             MessagingCenter.Subscribe<ConfigAdvCoreIDViewModel>(this, csApp.Models.常量.MsgType.Authent.ToString(), (sender) => {
                 初始化();
             });
@@ -51,13 +51,13 @@ namespace csApp.Views
 
                 var item = (HomeMenuItem)e.Item;
                 var itemId = (int)item.Id;
-                // Id 7 opens page 0 instead of its own number; every other item passes its Id
-                // unchanged.
+                // The login item opens the home page instead of its own; every other item passes
+                // its Id unchanged.
                 switch (itemId)
                 {
                     //用户
-                    case 7:
-                        await RootPage.NavigateFromMenu(0);
+                    case (int)MenuItemType.Login:
+                        await RootPage.NavigateFromMenu((int)MenuItemType.Home);
                         break;
                     default:
                         await RootPage.NavigateFromMenu(itemId);
@@ -74,7 +74,7 @@ namespace csApp.Views
         private async void 登录后()
         {
             初始化();
-            await RootPage.NavigateFromMenu(0);
+            await RootPage.NavigateFromMenu((int)MenuItemType.Home);
         }
         private void 初始化()
         {

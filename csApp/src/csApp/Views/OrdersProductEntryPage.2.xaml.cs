@@ -26,7 +26,7 @@ namespace csApp.Views
         {
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
             this.SetBinding(TitleProperty, "Title");
-            BackgroundColor = new Color(1, 1, 1, 1);
+            BackgroundColor = Color.White;
 
             var grid = new Grid { RowSpacing = 1, ColumnSpacing = 1 };
             for (int i = 0; i < 10; i++)

@@ -106,8 +106,6 @@ public partial class ProductsPublicPage : ContentPage
         List<ProductsLite> Items = listView.ItemsSource.Cast<ProductsLite>().ToList();
         // Items[Count - 1] with a recycled ListView: the last item appearing is the signal to load
         // the next page. An empty ItemsSource would make Count - 1 negative and throw.
-        var lastItem = Items[Items.Count() - 1];
-
         if (e.Item == Items[Items.Count() - 1])
         {
             await Task.Run(() =>
@@ -141,7 +139,7 @@ public partial class ProductsPublicPage : ContentPage
                     {
                         Task.Run(async () => {
 
-                            string 单个文件 = Path.Combine(item.UserCode + ".jpg");
+                            string 单个文件 = item.UserCode + ".jpg";
                             int OK = await syncDropBoxWithEvent.StartSyncDropBoxOne(公共.FolderPath, 公共.appSetting.DSID, 子目录, "/APP", Device.RuntimePlatform == "Android", null, Startup.serviceProvider.GetRequiredService<GlobalValue>().fsql_dropbox, 单个文件, null);
                             System.Console.WriteLine($"图片异步下载{OK}: {单个文件}");
 
@@ -272,7 +270,7 @@ public partial class ProductsPublicPage : ContentPage
 	{
 		if (Device.RuntimePlatform != "WPF")
 		{
-			var result = await SecureStorage.GetAsync("oauth_token");
+			await SecureStorage.GetAsync("oauth_token");
 		}
 	}
 

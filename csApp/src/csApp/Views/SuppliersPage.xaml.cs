@@ -17,11 +17,11 @@ namespace csApp.Views
                 receiveInfo = value;
             }
         }
-        private async void ShowReceiveInfo(SuppliersLite msg)
+        private async void OpenSupplierEntry(SuppliersLite supplier)
         {
             // The tapped supplier becomes the entry page's BindingContext directly; the entry page
             // gets no view model of its own.
-            await this.Navigation.PushAsync(new SupplierEntryPage() { BindingContext = msg as SuppliersLite });
+            await this.Navigation.PushAsync(new SupplierEntryPage() { BindingContext = supplier });
         }
 
         public SuppliersPage()
@@ -35,7 +35,7 @@ namespace csApp.Views
                 ReceiveInfo = ReceiveInfo + msg + "\n";
             }
             );
-            Messenger.Default.Register<SuppliersLite>(this, "ViewAlert", ShowReceiveInfo);
+            Messenger.Default.Register<SuppliersLite>(this, "ViewAlert", OpenSupplierEntry);
         }
 
         protected override void OnParentSet()
