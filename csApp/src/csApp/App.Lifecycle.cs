@@ -27,7 +27,7 @@ namespace csApp
         /// <summary>
         /// Static event, so subscribers always receive a null sender.
         /// </summary>
-        public static void 执行页面写完成事件(Page page) =>页面写完成事件?.Invoke(null, page);
+        public static void 执行页面写完成事件(Page page) => 页面写完成事件?.Invoke(null, page);
 
         protected override void OnAppLinkRequestReceived(Uri uri) { }
 

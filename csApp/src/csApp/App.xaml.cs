@@ -34,8 +34,8 @@ namespace csApp
             DependencyService.Register<DORVOLIO.ViewModels.VmLocator>();
 
             var 公共 = Startup.serviceProvider.GetRequiredService<GlobalValue>();
-            var s = Startup.serviceProvider.GetRequiredService<IDBConnector>();
-            var e = Startup.serviceProvider.GetRequiredService<IPos>();
+            var 连接 = Startup.serviceProvider.GetRequiredService<IDBConnector>();
+            var 全局Pos = Startup.serviceProvider.GetRequiredService<IPos>();
 
             公共.FolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Photo");
             公共.IsAndroid = Device.RuntimePlatform == "Android";
@@ -67,8 +67,8 @@ namespace csApp
 
             // Only the first entry of the returned connection strings is used; 初始化设置项 must have
             // run first so COREID is loaded.
-            string ConnectionString = s.连接字符串2020(公共.appSetting.COREID)[0];
-            e.SetConnectionString(ConnectionString);
+            string ConnectionString = 连接.连接字符串2020(公共.appSetting.COREID)[0];
+            全局Pos.SetConnectionString(ConnectionString);
             初始化(ConnectionString);
 
 
@@ -138,14 +138,14 @@ namespace csApp
             if (!Directory.Exists(公共.FolderPathDSID))
                 Directory.CreateDirectory(公共.FolderPathDSID);
 
-            List<string> x = new List<string>();
-            x.Add("Product");
-            x.Add("Category");
-            x.Add("User");
-            x.Add("Client");
-            x.Add("Supplier");
+            List<string> 子目录list = new List<string>();
+            子目录list.Add("Product");
+            子目录list.Add("Category");
+            子目录list.Add("User");
+            子目录list.Add("Client");
+            子目录list.Add("Supplier");
 
-            foreach (var item in x)
+            foreach (var item in 子目录list)
             {
                 if (!Directory.Exists(Path.Combine(公共.FolderPathDSID, item)))
                 {
@@ -166,9 +166,7 @@ namespace csApp
             if (file == null) return;
             if (!Directory.Exists(Path.Combine(Startup.serviceProvider.GetRequiredService<GlobalValue>().FolderPathDSID, 子目录)))
                 Directory.CreateDirectory(Path.Combine(Startup.serviceProvider.GetRequiredService<GlobalValue>().FolderPathDSID, 子目录 ?? Startup.serviceProvider.GetRequiredService<GlobalValue>().appSetting.DSID));
-            var fileinfo1 = new FileInfo(file);
-
-            new SyncDropBox().StartSyncDropBox(Startup.serviceProvider.GetRequiredService<GlobalValue>().FolderPath, Startup.serviceProvider.GetRequiredService<GlobalValue>().appSetting.DSID, 子目录, "/APP", Device.RuntimePlatform == "Android", fileinfo1, Startup.serviceProvider.GetRequiredService<GlobalValue>().fsql_dropbox);
+            new SyncDropBox().StartSyncDropBox(Startup.serviceProvider.GetRequiredService<GlobalValue>().FolderPath, Startup.serviceProvider.GetRequiredService<GlobalValue>().appSetting.DSID, 子目录, "/APP", Device.RuntimePlatform == "Android", new FileInfo(file), Startup.serviceProvider.GetRequiredService<GlobalValue>().fsql_dropbox);
         }
 
 
@@ -218,7 +216,7 @@ namespace csApp
                     公共.类别list.Add("全部类别");
                     公共.类别IDlist = idList.ToList();
                     公共.类别IDlist.Add(-1);
-                    Startup.serviceProvider.GetRequiredService<GlobalValue>().fsql = freeSqlSqlserver连接(ConnectionString);
+                    公共.fsql = freeSqlSqlserver连接(ConnectionString);
                 }
                 stopWatch.Stop();
                 // The connection string is recorded even when loading failed, so a later call with
@@ -231,13 +229,11 @@ namespace csApp
 
         public static IFreeSql freeSqlSqlserver连接(string connstr)
         {
-            IFreeSql fsql = new FreeSql.FreeSqlBuilder()
+            return new FreeSql.FreeSqlBuilder()
                   .UseConnectionString(FreeSql.DataType.SqlServer, connstr + ";min pool size=1;connection lifetime=15", typeof(FreeSql.SqlServer.SqlServerProvider<>))
                   .UseNoneCommandParameter(true)
 
                   .Build();
-
-            return fsql;
         }
 
         private static async void 设备信息()

@@ -25,12 +25,12 @@ namespace DORVOLIO.Extensions
         {
             string ESC = "\x1B"; string LF = "\n";
 
-            string output = ESC.ToString() + '@' + ESC.ToString() + '!' + (char)56
+            string output = ESC + '@' + ESC + '!' + (char)56
                 + "BEST DEAL STORES"
-                + (LF + LF) + ESC.ToString() + '!' + (char)0 + (LF + LF)
-                + ESC.ToString() + '!' + (char)24
+                + (LF + LF) + ESC + '!' + (char)0 + (LF + LF)
+                + ESC + '!' + (char)24
                 + "# ITEMS SOLD 2 打印测试"
-                + ESC.ToString() + '!' + (char)0 + (LF + LF)
+                + ESC + '!' + (char)0 + (LF + LF)
                 + ("11/03/13  19:53:17") + (LF + LF)
                 + (LF + LF);
 

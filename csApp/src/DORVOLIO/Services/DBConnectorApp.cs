@@ -50,8 +50,7 @@ namespace DORVOLIO.Services
             }
             else
             {
-                var cs = Connector.建立连接字符串(coreID);
-                return cs;
+                return Connector.建立连接字符串(coreID);
             }
         }
 

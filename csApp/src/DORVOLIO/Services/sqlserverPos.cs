@@ -97,7 +97,7 @@ namespace DORVOLIO.Services
             return await Task.Run(()=> 商品.查询(查询文字, ImageSaveToDB, 附加条件));
         }
 
-        public  async Task<string> 商品添加或更新Async(Products 商品)
+        public async Task<string> 商品添加或更新Async(Products 商品)
         {
             return await Task.Run(() => Services.商品.添加或更新(商品));
         }
@@ -215,7 +215,7 @@ namespace DORVOLIO.Services
         public async Task<List<Order>> 日报表Async(DateTime Date1, DateTime Date2, string 查询条件 = "", string Group条件 = "")
         {
             return await Task.Run(()=>报表.日报表(Date1, Date2, 查询条件, Group条件));
-         }
+        }
 
         public async Task<List<ReportsMounthApp>> 月报表Async(DateTime Date1, DateTime Date2, string 查询条件 = "", string Group条件 = "")
         {
