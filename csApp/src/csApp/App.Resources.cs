@@ -60,8 +60,8 @@ namespace csApp
             resources.Add("nakedButton", nakedButton);
 
             var iconFontFamily = new OnPlatform<string>();
-            iconFontFamily.Platforms.Add(new On { Platform = new List<string> { "iOS" }, Value = "Font Awesome 5 Free" });
-            iconFontFamily.Platforms.Add(new On { Platform = new List<string> { "Android" }, Value = "fa-solid-900.ttf#Font Awesome 5 Free" });
+            iconFontFamily.Platforms.Add(new On { Platform = new List<string> { Device.iOS }, Value = "Font Awesome 5 Free" });
+            iconFontFamily.Platforms.Add(new On { Platform = new List<string> { Device.Android }, Value = "fa-solid-900.ttf#Font Awesome 5 Free" });
             resources.Add("IconFontFamily", iconFontFamily);
 
             resources.Add("defaultTemplate", DefaultItemTemplate);
@@ -171,12 +171,12 @@ namespace csApp
 
             var platformResources = new ResourceDictionary();
             var fontSize = new OnPlatform<double>();
-            fontSize.Platforms.Add(new On { Platform = new List<string> { "Android" }, Value = "20" });
-            fontSize.Platforms.Add(new On { Platform = new List<string> { "iOS" }, Value = "22" });
+            fontSize.Platforms.Add(new On { Platform = new List<string> { Device.Android }, Value = "20" });
+            fontSize.Platforms.Add(new On { Platform = new List<string> { Device.iOS }, Value = "22" });
             platformResources.Add("FontSize", fontSize);
             var borderRadius = new OnPlatform<double>();
-            borderRadius.Platforms.Add(new On { Platform = new List<string> { "Android" }, Value = "15" });
-            borderRadius.Platforms.Add(new On { Platform = new List<string> { "iOS" }, Value = "15" });
+            borderRadius.Platforms.Add(new On { Platform = new List<string> { Device.Android }, Value = "15" });
+            borderRadius.Platforms.Add(new On { Platform = new List<string> { Device.iOS }, Value = "15" });
             platformResources.Add("BorderRadius", borderRadius);
             resources.Add(platformResources);
 

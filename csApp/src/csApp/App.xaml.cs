@@ -38,10 +38,10 @@ namespace csApp
             var 全局Pos = Startup.serviceProvider.GetRequiredService<IPos>();
 
             公共.FolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Photo");
-            公共.IsAndroid = Device.RuntimePlatform == "Android";
+            公共.IsAndroid = Device.RuntimePlatform == Device.Android;
 
             // Local notifications are not set up on iOS 9.
-            if (Device.RuntimePlatform == "iOS" && !(DeviceInfo.VersionString.StartsWith("9")))  //升级IPHONE不支持ios9
+            if (Device.RuntimePlatform == Device.iOS && !(DeviceInfo.VersionString.StartsWith("9")))  //升级IPHONE不支持ios9
             {
                 DependencyService.Get<INotificationManager>().Initialize();
             }
@@ -89,7 +89,7 @@ namespace csApp
                 {
                     // The User-Agent carries the app version, build, UUID and DSID so the
                     // statistics server can tell installs apart; on WPF a fixed value is sent.
-                    if (Device.RuntimePlatform != "WPF")
+                    if (Device.RuntimePlatform != Device.WPF)
                         client.Headers["User-Agent"] = "AppCore;" + AppInfo.VersionString + "." + AppInfo.BuildString + ";" + 公共.appSetting.UUID + ";" + 公共.appSetting.DSID;
                     else
                         client.Headers["User-Agent"] = "AppCore;wpf";
@@ -166,7 +166,7 @@ namespace csApp
             if (file == null) return;
             if (!Directory.Exists(Path.Combine(Startup.serviceProvider.GetRequiredService<GlobalValue>().FolderPathDSID, 子目录)))
                 Directory.CreateDirectory(Path.Combine(Startup.serviceProvider.GetRequiredService<GlobalValue>().FolderPathDSID, 子目录 ?? Startup.serviceProvider.GetRequiredService<GlobalValue>().appSetting.DSID));
-            new SyncDropBox().StartSyncDropBox(Startup.serviceProvider.GetRequiredService<GlobalValue>().FolderPath, Startup.serviceProvider.GetRequiredService<GlobalValue>().appSetting.DSID, 子目录, "/APP", Device.RuntimePlatform == "Android", new FileInfo(file), Startup.serviceProvider.GetRequiredService<GlobalValue>().fsql_dropbox);
+            new SyncDropBox().StartSyncDropBox(Startup.serviceProvider.GetRequiredService<GlobalValue>().FolderPath, Startup.serviceProvider.GetRequiredService<GlobalValue>().appSetting.DSID, 子目录, "/APP", Device.RuntimePlatform == Device.Android, new FileInfo(file), Startup.serviceProvider.GetRequiredService<GlobalValue>().fsql_dropbox);
         }
 
 
@@ -241,7 +241,7 @@ namespace csApp
             var 公共 = Startup.serviceProvider.GetRequiredService<GlobalValue>();
             公共.Identifier = DependencyService.Get<IIPAddressManager>().GetIdentifier();
 
-            if (Device.RuntimePlatform == "WPF")
+            if (Device.RuntimePlatform == Device.WPF)
             {
                 // WPF has no DeviceDisplay, so a fixed window size of 700 by 820 is used.
                 公共.ScreenHeight = 820;
@@ -273,7 +273,7 @@ namespace csApp
 
         public static void 震动()
         {
-            if (Device.RuntimePlatform == "WPF") return;
+            if (Device.RuntimePlatform == Device.WPF) return;
             Vibration.Vibrate();
             var duration = TimeSpan.FromMilliseconds(500);
             // Two vibrations run: first the platform default, then one of 500 ms.

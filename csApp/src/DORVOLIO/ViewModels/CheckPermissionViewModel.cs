@@ -51,7 +51,7 @@ namespace DORVOLIO.ViewModels
         async private Task 检查权限( )
         {
             // On WPF nothing is checked, so 当前权限 keeps its defaults and iMedia stays unset.
-            if (Device.RuntimePlatform != "WPF")
+            if (Device.RuntimePlatform != Device.WPF)
             {
                 iMedia = Plugin.Media.CrossMedia.Current;
                 当前权限.相机可用 = Plugin.Media.CrossMedia.Current.IsCameraAvailable;

@@ -131,14 +131,14 @@ namespace DORVOLIO.ViewModels
                 // On iOS the button always starts listening, because the
                 // label stays "NFC" there and can never be used as an
                 // on/off state.
-                if (NFCTxt.Equals(ALERT_TITLE) || Device.RuntimePlatform=="iOS")
+                if (NFCTxt.Equals(ALERT_TITLE) || Device.RuntimePlatform==Device.iOS)
                 {
                     // Guard against adding the message handler twice, which would run each card
                     // read twice.
                     if (!isSubscribeEvents)
                         SubscribeEvents();
                     CrossNFC.Current.StartListening();
-                    if (Device.RuntimePlatform != "iOS")
+                    if (Device.RuntimePlatform != Device.iOS)
                         NFCTxt = "NFC开";
                 }
                 else
@@ -268,7 +268,7 @@ namespace DORVOLIO.ViewModels
                 SubscribeEvents();
                 NFCIsEnabled = true;
                 // On iOS listening is not started automatically; it begins from the NFC button.
-                if (Device.RuntimePlatform != "iOS")
+                if (Device.RuntimePlatform != Device.iOS)
                 {
                     CrossNFC.Current.StartListening();
                     NFCTxt = "NFC开";
@@ -385,7 +385,7 @@ namespace DORVOLIO.ViewModels
                 // The last argument is the FreeSql instance taken from the DI container; a missing
                 // GlobalValue registration throws here and reaches the permission handler below.
                 sd.StartSyncDropBox(公共.FolderPath, 公共.appSetting.DSID, "", "/APP",
-                    Device.RuntimePlatform == "Android", null,
+                    Device.RuntimePlatform == Device.Android, null,
                     csApp.Startup.serviceProvider.GetRequiredService<GlobalValue>().fsql_dropbox);
                 // The run has ended, also when it had no file to report.
                 公共.IsBusy = false;

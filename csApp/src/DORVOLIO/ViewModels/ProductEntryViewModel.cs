@@ -81,7 +81,7 @@ namespace DORVOLIO.ViewModels
             if (!公共.用户权限.Sale_Product_Customer)
                 return;
             var result = await Application.Current.MainPage.DisplayActionSheet("更多...", "取消", null, "蓝牙打印", "移库", "库位出入记录", "经营历程", "出入库信息", "最后使用的库位",
-                Device.RuntimePlatform == "WPF" ? "更改图像" : ""
+                Device.RuntimePlatform == Device.WPF ? "更改图像" : ""
                 );
             switch (result)
             {
@@ -187,7 +187,7 @@ namespace DORVOLIO.ViewModels
                 {
                     MessagingCenter.Send(this, MsgType.拍照结果.ToString(), 照片);
 
-                    if (Device.RuntimePlatform == "WPF")
+                    if (Device.RuntimePlatform == Device.WPF)
                     {
                         保存并同步WPF(照片file2, 照片Stream);
                     }
@@ -250,7 +250,7 @@ namespace DORVOLIO.ViewModels
                 公共.appSetting.DSID,
                 子目录,
                 "/APP", 
-                Device.RuntimePlatform == "Android",
+                Device.RuntimePlatform == Device.Android,
                 fi, 
                 csApp.Startup.serviceProvider.GetRequiredService<GlobalValue>().fsql_dropbox);
         }
@@ -276,7 +276,7 @@ namespace DORVOLIO.ViewModels
             sy.StartSyncDropBox(公共.FolderPath,
                 公共.appSetting.DSID,
                 子目录,
-                "/APP", Device.RuntimePlatform == "Android",
+                "/APP", Device.RuntimePlatform == Device.Android,
                 fi, csApp.Startup.serviceProvider.GetRequiredService<GlobalValue>().fsql_dropbox);
         }
     }

@@ -43,7 +43,7 @@ public partial class ProductsPublicPage : ContentPage
 		this.BindingContext = dataService;
 
         // The WPF platform is always forced to the list style.
-        if (Device.RuntimePlatform == "WPF")
+        if (Device.RuntimePlatform == Device.WPF)
         {
             dataService.StyleListView = true;
             dataService.StyleCardView = false; 
@@ -140,7 +140,7 @@ public partial class ProductsPublicPage : ContentPage
                         Task.Run(async () => {
 
                             string 单个文件 = item.UserCode + ".jpg";
-                            int OK = await syncDropBoxWithEvent.StartSyncDropBoxOne(公共.FolderPath, 公共.appSetting.DSID, 子目录, "/APP", Device.RuntimePlatform == "Android", null, Startup.serviceProvider.GetRequiredService<GlobalValue>().fsql_dropbox, 单个文件, null);
+                            int OK = await syncDropBoxWithEvent.StartSyncDropBoxOne(公共.FolderPath, 公共.appSetting.DSID, 子目录, "/APP", Device.RuntimePlatform == Device.Android, null, Startup.serviceProvider.GetRequiredService<GlobalValue>().fsql_dropbox, 单个文件, null);
                             System.Console.WriteLine($"图片异步下载{OK}: {单个文件}");
 
                             // Here any non-zero result shows the photo, while the card view
@@ -260,7 +260,7 @@ public partial class ProductsPublicPage : ContentPage
 
 	private async void 安全存储()
 	{
-		if (Device.RuntimePlatform != "WPF")
+		if (Device.RuntimePlatform != Device.WPF)
 		{
 			await SecureStorage.SetAsync("oauth_token", "secret-oauth-token-value");
 		}
@@ -268,7 +268,7 @@ public partial class ProductsPublicPage : ContentPage
 
 	private async void 从安全存储中检索()
 	{
-		if (Device.RuntimePlatform != "WPF")
+		if (Device.RuntimePlatform != Device.WPF)
 		{
 			await SecureStorage.GetAsync("oauth_token");
 		}
